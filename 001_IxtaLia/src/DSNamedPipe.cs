@@ -60,8 +60,7 @@ namespace IxtaLia
                 if (DSMisc.IsChannelRegistered(oChan.ChannelName) == false)
                     ChannelServices.RegisterChannel(oChan, true);
 
-                RemotingConfiguration.RegisterWellKnownServiceType(oObjectToHost.GetType(), sPipeName, WellKnownObjectMode.Singleton);
-
+                // Marshal alone publishes the object (Mono refuses it for a URI already registered as a type)
                 RemotingServices.Marshal(oObjectToHost, sPipeName);
             }
             catch (Exception ex)

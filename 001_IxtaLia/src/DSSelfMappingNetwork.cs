@@ -262,9 +262,9 @@ namespace IxtaLia
 				System.Reflection.Assembly oRunTimeAssembly 
 					= System.Reflection.Assembly.GetAssembly( typeof(System.Runtime.Remoting.RemotingConfiguration) );
 
-				// get the hander (private static class)
+				// get the hander (private static class; Mono keeps the field on RemotingConfiguration)
 				oErrorModeType = 
-					oRunTimeAssembly.GetType( "System.Runtime.Remoting.RemotingConfigHandler" );
+					oRunTimeAssembly.GetType( "System.Runtime.Remoting.RemotingConfigHandler" ) ?? typeof( RemotingConfiguration );
 
 				// get the error modes (private enum)
 				oType = 
@@ -307,15 +307,12 @@ namespace IxtaLia
 				// check for if the channel was already launched (USE DIFFERENT PORT.. USE DIFFERENT PORT!!!)
 				if( !DSMisc.IsChannelRegistered( oThisChannel.ChannelName ) )
 				{
-					ChannelServices.RegisterChannel( oThisChannel, true );
+					// secured where the runtime can (Mono's TcpChannel cannot)
+					ChannelServices.RegisterChannel( oThisChannel, (object)oThisChannel is ISecurableChannel );
 				}
 
-				// Register as an available ServerType so we respond to remote IDEquals requests at the
-				// IDBuoy Service
-				RemotingConfiguration.RegisterWellKnownServiceType
-					(typeof(IdentificationBuoy), "IdentificationBuoy", WellKnownObjectMode.Singleton);
-
-				// we're all set to go, open the service
+				// we're all set to go, open the service (Marshal alone: Mono refuses it for a URI
+				// already registered as a type)
 				RemotingServices.Marshal( m_oBuoy, "IdentificationBuoy" );
 			}
 			catch( Exception oBuoyNotLaunchedProperly )

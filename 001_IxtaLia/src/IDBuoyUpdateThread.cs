@@ -46,6 +46,7 @@ namespace IxtaLia
 
 				if(e.Message == "A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond" ||
 					 e.Message == "No connection could be made because the target machine actively refused it" ||
+					 e.Message == "Connection refused" || // (Mono)
 					 e.Message == "Thread was being aborted." ||
 					 e.Message == "Underlying socket was closed." ||
 					 e.Message == "An existing connection was forcibly closed by the remote host")
