@@ -352,10 +352,13 @@ namespace IxtaLia
 				m_oIEndPoint = new IPEndPoint(IPAddress.Any, nPort);
 				m_oUDPServer.Bind(m_oIEndPoint);
 
-				//SIO_UDP_CONNRESET: don't report ICMP port unreachable as a connection reset
+				//SIO_UDP_CONNRESET (Windows only): don't report ICMP port unreachable as a connection reset
 				byte[] oaInValue = new byte[4];
 				byte[] oaOutValue = new byte[4];
-				m_oUDPServer.IOControl(-1744830452, oaInValue, oaOutValue);
+				if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				{
+					m_oUDPServer.IOControl(-1744830452, oaInValue, oaOutValue);
+				}
 
 				AddPlayer(m_nUDPNextUnusedSocketID++, sMyPlayerName, true, true);
 
@@ -386,10 +389,13 @@ namespace IxtaLia
 				m_oIEndPoint = new IPEndPoint(IPAddress.Parse(sIP), nPort);
 				m_oUDPClient.Connect(m_oIEndPoint);
 
-				//SIO_UDP_CONNRESET: don't report ICMP port unreachable as a connection reset
+				//SIO_UDP_CONNRESET (Windows only): don't report ICMP port unreachable as a connection reset
 				byte[] oaInValue = new byte[4];
 				byte[] oaOutValue = new byte[4];
-				m_oUDPClient.IOControl(-1744830452, oaInValue, oaOutValue);
+				if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				{
+					m_oUDPClient.IOControl(-1744830452, oaInValue, oaOutValue);
+				}
 
 				StartUDPThreads();
 
@@ -498,7 +504,7 @@ namespace IxtaLia
 				}
 				catch (SocketException oSocketEx)
 				{
-					if (oSocketEx.ErrorCode != 10054)
+					if (oSocketEx.ErrorCode != 10054 && oSocketEx.SocketErrorCode != SocketError.ConnectionRefused)
 					{
 						if (m_odDelegate_Error == null)
 						{
@@ -695,7 +701,7 @@ namespace IxtaLia
 						{
 							oSender.LastMsgTime = DSMisc.GetQueryPerformanceCounter();
 							oSender.NumberOfMessagesRecieved += 1L;
-							oSender.HighestMessageIDReceived = DSMisc.Max(oSender.HighestMessageIDReceived, oPacket.MessageID);
+							oSender.HighestMessageIDReceived = Math.Max(oSender.HighestMessageIDReceived, oPacket.MessageID);
 						}
 
 						nDebugStep = 1;
@@ -1990,7 +1996,7 @@ namespace IxtaLia
 						}
 						else
 						{
-							nLatency = DSMisc.Min(oPlayer.LastPingInSeconds, nLatency);
+							nLatency = Math.Min(oPlayer.LastPingInSeconds, nLatency);
 						}
 					}
 				}
