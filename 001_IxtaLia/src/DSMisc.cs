@@ -44,8 +44,7 @@ namespace IxtaLia
         public static long GetQueryPerformanceCounter()
         {
             long nPerf = 0;
-            if (QueryPerformanceCounter(ref nPerf) == false)
-                throw new Exception("Error:  Unable to process QueryPerformanceCounter.");
+            nPerf = System.Diagnostics.Stopwatch.GetTimestamp(); //QueryPerformanceCounter on Windows; Mono has no kernel32
 
             return nPerf;
         }
@@ -57,8 +56,7 @@ namespace IxtaLia
         public static long GetQueryPerformanceFrequency()
         {
             long lFreq = 0;
-            if (QueryPerformanceFrequency(ref lFreq) == false)
-                throw new Exception("Error:  Unable to process QueryPerformanceFrequency.");
+            lFreq = System.Diagnostics.Stopwatch.Frequency; //QueryPerformanceFrequency on Windows; Mono has no kernel32
 
             return lFreq;
         }
