@@ -44,7 +44,8 @@ namespace IxtaLia
         public static long GetQueryPerformanceCounter()
         {
             long nPerf = 0;
-            nPerf = System.Diagnostics.Stopwatch.GetTimestamp(); //QueryPerformanceCounter on Windows; Mono has no kernel32
+            if (QueryPerformanceCounter(ref nPerf) == false)
+                throw new Exception("Error:  Unable to process QueryPerformanceCounter.");
 
             return nPerf;
         }
@@ -56,7 +57,8 @@ namespace IxtaLia
         public static long GetQueryPerformanceFrequency()
         {
             long lFreq = 0;
-            lFreq = System.Diagnostics.Stopwatch.Frequency; //QueryPerformanceFrequency on Windows; Mono has no kernel32
+            if (QueryPerformanceFrequency(ref lFreq) == false)
+                throw new Exception("Error:  Unable to process QueryPerformanceFrequency.");
 
             return lFreq;
         }
