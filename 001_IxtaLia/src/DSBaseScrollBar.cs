@@ -76,11 +76,11 @@ namespace IxtaLia
             m_oTrackLayer_TextureRect = new System.Drawing.Rectangle(243, 144, 22, 11);
 
             m_oUpArrowLayer_TextureState.Initialize(DSForm.WhiteColorValue);
-            m_oUpArrowLayer_TextureState.States[(int)DSBaseControl.ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
+            m_oUpArrowLayer_TextureState.States[(int)ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
             m_oUpArrowLayer_TextureRect = new System.Drawing.Rectangle(243, 124, 22, 20);
 
             m_oDownArrowLayer_TextureState.Initialize(DSForm.WhiteColorValue);
-            m_oDownArrowLayer_TextureState.States[(int)DSBaseControl.ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
+            m_oDownArrowLayer_TextureState.States[(int)ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
             m_oDownArrowLayer_TextureRect = new System.Drawing.Rectangle(243, 155, 22, 21);
 
             m_oThumbLayer_TextureState.Initialize(DSForm.WhiteColorValue);
@@ -162,25 +162,25 @@ namespace IxtaLia
         public override void Render()
         {
 
-            DSBaseControl.ControlState oState = DSBaseControl.ControlState.Normal;
+            ControlState oState = ControlState.Normal;
 
             // State priority is hidden, then disabled, then mouse over, then focus. A bar with
             // nothing to scroll is drawn in its disabled state.
             if (!Visible)
             {
-                oState = DSBaseControl.ControlState.Hidden;
+                oState = ControlState.Hidden;
             }
             else if (!Enabled || !m_bShowingThumb)
             {
-                oState = DSBaseControl.ControlState.Disabled;
+                oState = ControlState.Disabled;
             }
             else if (m_bIsMouseOver)
             {
-                oState = DSBaseControl.ControlState.MouseOver;
+                oState = ControlState.MouseOver;
             }
             else if (m_oForm.ControlWithFocus == this)
             {
-                oState = DSBaseControl.ControlState.Focus;
+                oState = ControlState.Focus;
             }
 
 
@@ -197,7 +197,7 @@ namespace IxtaLia
 
             // An opacity of 0 is used only for the Pressed state. This method never assigns
             // Pressed itself.
-            if (oState == DSBaseControl.ControlState.Pressed)
+            if (oState == ControlState.Pressed)
             {
               oOpacity = 0.0f;
             }
@@ -646,11 +646,11 @@ namespace IxtaLia
             m_oTrackLayer_TextureRect = new System.Drawing.Rectangle(263, 178, 11, 22);
 
             m_oLeftArrowLayer_TextureState.Initialize(DSForm.WhiteColorValue);
-            m_oLeftArrowLayer_TextureState.States[(int)DSBaseControl.ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
+            m_oLeftArrowLayer_TextureState.States[(int)ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
             m_oLeftArrowLayer_TextureRect = new System.Drawing.Rectangle(243, 178, 21, 22);
 
             m_oRightArrowLayer_TextureState.Initialize(DSForm.WhiteColorValue);
-            m_oRightArrowLayer_TextureState.States[(int)DSBaseControl.ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
+            m_oRightArrowLayer_TextureState.States[(int)ControlState.MouseOver] = new ColorValue(0.8F, 0.8F, 0.8F, 1.0F);
             m_oRightArrowLayer_TextureRect = new System.Drawing.Rectangle(275, 178, 21, 22);
 
             m_oThumbLayer_TextureState.Initialize(DSForm.WhiteColorValue);
@@ -732,23 +732,23 @@ namespace IxtaLia
         public override void Render()
         {
 
-            DSBaseControl.ControlState oState = DSBaseControl.ControlState.Normal;
+            ControlState oState = ControlState.Normal;
 
             if (!Visible)
             {
-                oState = DSBaseControl.ControlState.Hidden;
+                oState = ControlState.Hidden;
             }
             else if (!Enabled || !m_bShowingThumb)
             {
-                oState = DSBaseControl.ControlState.Disabled;
+                oState = ControlState.Disabled;
             }
             else if (m_bIsMouseOver)
             {
-                oState = DSBaseControl.ControlState.MouseOver;
+                oState = ControlState.MouseOver;
             }
             else if (m_oForm.ControlWithFocus == this)
             {
-                oState = DSBaseControl.ControlState.Focus;
+                oState = ControlState.Focus;
             }
 
 
@@ -763,7 +763,7 @@ namespace IxtaLia
             // Blend current color
             float oOpacity;
 
-            if (oState == DSBaseControl.ControlState.Pressed)
+            if (oState == ControlState.Pressed)
             {
                 oOpacity = 0.0f;
             }

@@ -2,28 +2,6 @@
 namespace IxtaLia 
 {
 	/// <summary>
-	/// Member of the BufferedNetworkEvent class
-	/// </summary>
-	public enum BufferedNetworkEventTypes 
-	{
-		ClientJoin,
-		MemberRegister,
-		ServerConnection,
-		PlayerDeath,
-		PlayerRespawn,
-		SendDamage,
-		UpdateWeapons,
-		StartRoundTimer,
-		StopRoundTimer,
-		ResetPlayers,
-		ChangeRounds,
-		SoundEffect,
-		GameOver,
-		GameRestart,
-		NewServer
-	}
-
-	/// <summary>
 	/// Determines the type of event and the variables that accompany it
 	/// </summary>
 	public class BufferedNetworkEvent 

@@ -714,7 +714,7 @@ namespace IxtaLia
                  oArgs = System.Environment.GetCommandLineArgs();
                  sCurrentDir = oArgs[0];
 
-                 nIndex = sCurrentDir.LastIndexOf("\\");
+                 nIndex = sCurrentDir.LastIndexOfAny(new char[] { '\\', '/' });
 
                  if (nIndex > -1)
                      sCurrentDir = sCurrentDir.Substring(0, nIndex);

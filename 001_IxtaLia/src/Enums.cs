@@ -59,6 +59,7 @@ namespace IxtaLia
         SingleSelection = 0,
         Multiselection = 1,
         NoSelection = 2,
+        AutoScroll = 3,
     }
 
     public enum enumBorderFillType
@@ -89,7 +90,7 @@ namespace IxtaLia
 
     public enum enumTableType
     {
-        Graphic = 0,
+        Texture = 0,
         DataTable = 1,
         Border = 2,
         Other = 3,
