@@ -15,34 +15,34 @@ namespace Microsoft.DirectX.Direct3D
 {
     #region Enums
 
-    public enum DeviceType { Hardware = 1, Reference = 2, Software = 3 }
+    public enum DeviceType { Hardware = 1 }
 
     [Flags]
-    public enum CreateFlags { SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40, PureDevice = 0x10 }
+    public enum CreateFlags { HardwareVertexProcessing = 0x40, PureDevice = 0x10 }
 
-    public enum SwapEffect { Discard = 1, Flip = 2, Copy = 3 }
+    public enum SwapEffect { Discard = 1 }
 
-    public enum PresentInterval { Default = 0, One = 1, Immediate = unchecked((int)0x80000000) }
+    public enum PresentInterval { Immediate = unchecked((int)0x80000000) }
 
     [Flags]
     public enum PresentFlag { None = 0 }
 
     public enum MultiSampleType { None = 0 }
 
-    public enum DepthFormat { Unknown = 0, D16 = 80 }
+    public enum DepthFormat { D16 = 80 }
 
     public enum Format { Unknown = 0, X8R8G8B8 = 22, R5G6B5 = 23 }
 
     [Flags]
-    public enum ClearFlags { Target = 1, ZBuffer = 2, Stencil = 4 }
+    public enum ClearFlags { Target = 1, ZBuffer = 2 }
 
     [Flags]
-    public enum SpriteFlags { None = 0, AlphaBlend = 16 }
+    public enum SpriteFlags { AlphaBlend = 16 }
 
     [Flags]
-    public enum DrawTextFormat { Top = 0, Left = 0, Center = 1, Right = 2, VerticalCenter = 4, Bottom = 8, NoClip = 256 }
+    public enum DrawTextFormat { Left = 0, Center = 1, VerticalCenter = 4, NoClip = 256 }
 
-    public enum FontWeight { DoNotCare = 0, Normal = 400, Regular = 400, Bold = 700 }
+    public enum FontWeight { Normal = 400, Regular = 400, Bold = 700 }
 
     public enum CharacterSet { Default = 1 }
 
@@ -56,7 +56,7 @@ namespace Microsoft.DirectX.Direct3D
     [Flags]
     public enum Usage { None = 0, WriteOnly = 8, Points = 64, Dynamic = 512 }
 
-    public enum Pool { Default = 0, Managed = 1, SystemMemory = 2 }
+    public enum Pool { Default = 0, Managed = 1 }
 
     [Flags]
     public enum Filter { None = 1 }
@@ -76,7 +76,7 @@ namespace Microsoft.DirectX.Direct3D
 
     public enum TextureArgument { Diffuse = 0, TextureColor = 2 }
 
-    public enum Blend { Zero = 1, One = 2 }
+    public enum Blend { One = 2 }
 
     public enum PrimitiveType { PointList = 1, LineStrip = 3 }
 
@@ -84,7 +84,7 @@ namespace Microsoft.DirectX.Direct3D
 
     public enum SamplerStageStates { MagFilter = 5, MinFilter = 6 }
 
-    public enum TextureFilter { None = 0, Point = 1, Linear = 2 }
+    public enum TextureFilter { Linear = 2 }
 
     public enum StateBlockType { All = 1 }
 
@@ -215,22 +215,10 @@ namespace Microsoft.DirectX.Direct3D
 
         public struct TransformedTextured
         {
-            public float X;
-            public float Y;
-            public float Z;
-            public float Rhw;
-            public float Tu;
-            public float Tv;
         }
 
         public struct PositionColoredTextured
         {
-            public float X;
-            public float Y;
-            public float Z;
-            public int Color;
-            public float Tu;
-            public float Tv;
         }
     }
 
@@ -315,6 +303,8 @@ namespace Microsoft.DirectX.Direct3D
         public TextureArgument ColorArgument1;
         public TextureArgument ColorArgument2;
         public TextureOperation ColorOperation;
+        public TextureOperation AlphaOperation;
+        public TextureArgument AlphaArgument1;
     }
 
     public class TextureStateManagerCollection
@@ -355,11 +345,7 @@ namespace Microsoft.DirectX.Direct3D
         private SamplerStateManagerCollection m_oSamplerState = new SamplerStateManagerCollection();
         private TextureStateManagerCollection m_oTextureState = new TextureStateManagerCollection();
         private Transforms m_oTransform = new Transforms();
-        private BaseTexture[] m_oaTextures = new BaseTexture[8];
-        private int[,] m_naSamplerStates = new int[16, 16];
-        private int[,] m_naTextureStageStates = new int[8, 8];
-        private Surface m_oCursor;
-        private bool m_bCursorVisible;
+        private Texture[] m_oaTextures = new Texture[8];
 
         public event CancelEventHandler DeviceResizing;
 
@@ -419,33 +405,49 @@ namespace Microsoft.DirectX.Direct3D
             }
         }
 
-        public void SetTexture(int stage, BaseTexture texture)
+        public void SetTexture(int stage, Texture texture)
         {
             m_oaTextures[stage] = texture;
         }
 
         public void SetSamplerState(int sampler, SamplerStageStates state, int value)
         {
-            m_naSamplerStates[sampler, (int)state] = value;
+            if (state == SamplerStageStates.MagFilter)
+            {
+                m_oSamplerState[sampler].MagFilter = (TextureFilter)value;
+            }
+            else
+            {
+                m_oSamplerState[sampler].MinFilter = (TextureFilter)value;
+            }
         }
 
         public void SetTextureStageState(int stage, TextureStageStates state, int value)
         {
-            m_naTextureStageStates[stage, (int)state] = value;
+            TextureStage oStage = m_oTextureState[stage];
+            switch (state)
+            {
+                case TextureStageStates.ColorOperation: oStage.ColorOperation = (TextureOperation)value; break;
+                case TextureStageStates.ColorArgument1: oStage.ColorArgument1 = (TextureArgument)value; break;
+                case TextureStageStates.ColorArgument2: oStage.ColorArgument2 = (TextureArgument)value; break;
+                case TextureStageStates.AlphaOperation: oStage.AlphaOperation = (TextureOperation)value; break;
+                default: oStage.AlphaArgument1 = (TextureArgument)value; break;
+            }
         }
 
         public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes)
         {
         }
 
+        /// <summary>
+        /// The stand-in draws no cursor of its own: the window keeps its system cursor.
+        /// </summary>
         public void SetCursorProperties(int hotSpotX, int hotSpotY, Surface cursorBitmap)
         {
-            m_oCursor = cursorBitmap;
         }
 
         public void ShowCursor(bool show)
         {
-            m_bCursorVisible = show;
         }
 
         #endregion
@@ -597,17 +599,10 @@ namespace Microsoft.DirectX.Direct3D
         public int Height;
     }
 
-    public class BaseTexture : IDisposable
-    {
-        public virtual void Dispose()
-        {
-        }
-    }
-
     /// <summary>
     /// A texture: the image it was loaded from.
     /// </summary>
-    public class Texture : BaseTexture
+    public class Texture
     {
         private Bitmap m_oImage;
 
@@ -628,11 +623,6 @@ namespace Microsoft.DirectX.Direct3D
             oRet.Width = m_oImage.Width;
             oRet.Height = m_oImage.Height;
             return oRet;
-        }
-
-        public override void Dispose()
-        {
-            m_oImage.Dispose();
         }
     }
 
@@ -731,7 +721,7 @@ namespace Microsoft.DirectX.Direct3D
     /// <summary>
     /// Paints textures on the device's back buffer, through its Transform.
     /// </summary>
-    public class Sprite : IDisposable
+    public class Sprite
     {
         private Device m_oDevice;
 
@@ -783,16 +773,12 @@ namespace Microsoft.DirectX.Direct3D
             }
             oGraphics.ResetTransform();
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     /// <summary>
     /// A text font that paints on the device's back buffer. A face the machine lacks falls back to its sans serif font.
     /// </summary>
-    public class Font : IDisposable
+    public class Font
     {
         private Device m_oDevice;
         private System.Drawing.Font m_oFont;
@@ -852,17 +838,9 @@ namespace Microsoft.DirectX.Direct3D
                 {
                     oFormat.Alignment = StringAlignment.Center;
                 }
-                else if ((format & DrawTextFormat.Right) != 0)
-                {
-                    oFormat.Alignment = StringAlignment.Far;
-                }
                 if ((format & DrawTextFormat.VerticalCenter) != 0)
                 {
                     oFormat.LineAlignment = StringAlignment.Center;
-                }
-                else if ((format & DrawTextFormat.Bottom) != 0)
-                {
-                    oFormat.LineAlignment = StringAlignment.Far;
                 }
                 if ((format & DrawTextFormat.NoClip) != 0)
                 {
@@ -883,11 +861,6 @@ namespace Microsoft.DirectX.Direct3D
         public void OnResetDevice()
         {
         }
-
-        public void Dispose()
-        {
-            m_oFont.Dispose();
-        }
     }
 
     #endregion
@@ -896,7 +869,7 @@ namespace Microsoft.DirectX.Direct3D
     /// <summary>
     /// A vertex buffer: Lock hands out an array of the asked length to fill; nothing is drawn from it.
     /// </summary>
-    public class VertexBuffer : IDisposable
+    public class VertexBuffer
     {
         public VertexBuffer(Type typeVertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
         {
@@ -910,16 +883,12 @@ namespace Microsoft.DirectX.Direct3D
         public void Unlock()
         {
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     /// <summary>
     /// A mesh: keeps its vertex count; the stand-in builds no geometry and draws none.
     /// </summary>
-    public class Mesh : IDisposable
+    public class Mesh
     {
         private int m_nNumberVertices;
         private VertexBuffer m_oVertexBuffer;
@@ -994,10 +963,6 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public void DrawSubset(int attributeID)
-        {
-        }
-
-        public void Dispose()
         {
         }
     }

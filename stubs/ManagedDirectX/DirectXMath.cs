@@ -59,17 +59,7 @@ namespace Microsoft.DirectX
             return new Vector2(vLeft.X - vRight.X, vLeft.Y - vRight.Y);
         }
 
-        public static Vector2 operator -(Vector2 vValue)
-        {
-            return new Vector2(-vValue.X, -vValue.Y);
-        }
-
         public static Vector2 operator *(Vector2 vValue, float nScale)
-        {
-            return new Vector2(vValue.X * nScale, vValue.Y * nScale);
-        }
-
-        public static Vector2 operator *(float nScale, Vector2 vValue)
         {
             return new Vector2(vValue.X * nScale, vValue.Y * nScale);
         }
@@ -92,11 +82,6 @@ namespace Microsoft.DirectX
         public override int GetHashCode()
         {
             return X.GetHashCode() ^ Y.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return "X: " + X + " Y: " + Y;
         }
     }
 
