@@ -819,21 +819,23 @@ namespace Microsoft.DirectX.Direct3D
             return FontFamily.GenericSansSerif;
         }
 
-        /// <summary>
-        /// Paints the text in the rectangle (from its corner when the rectangle is empty or NoClip is given).
-        /// Returns the height of the text painted.
-        /// </summary>
         public int DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color color)
         {
             return DrawText(sprite, text, rect, format, color.ToArgb());
         }
 
+        /// <summary>
+        /// Paints the text in the rectangle, or from its corner when the rectangle is empty; NoClip lets it run
+        /// past the rectangle. Returns the height of the text.
+        /// </summary>
         public int DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, int color)
         {
             Graphics oGraphics = m_oDevice.BackBufferGraphics;
             using (StringFormat oFormat = new StringFormat())
             using (SolidBrush oBrush = new SolidBrush(Color.FromArgb(color)))
             {
+                // Direct3D breaks no lines unless asked to.
+                oFormat.FormatFlags |= StringFormatFlags.NoWrap;
                 if ((format & DrawTextFormat.Center) != 0)
                 {
                     oFormat.Alignment = StringAlignment.Center;
