@@ -713,6 +713,8 @@ namespace IxtaLia
 			string sOutput = "";
             try {
                 oStream = new StreamWriter(sFileName, bAppendIfFileExists);
+                // LoadFromStream splits the lines at CRLF, which WriteLine writes only on Windows.
+                oStream.NewLine = "\r\n";
                 // Slots are written from the bottom up, so reloading through Add restores the same
                 // stacking order. The bound stops one short of the array length, so the last slot
                 // is never written.

@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using IxtaLia;
+using Microsoft.DirectX;
+using Xunit;
+
+namespace StellarLanes.Tests
+{
+    /// <summary>
+    /// The engine library: serialization, keys, forms with their controls, the app path.
+    /// </summary>
+    public class EngineTests
+    {
+        [Fact]
+        public void SerializeRoundTripsNestedValuesAsStringAndBytes()
+        {
+            DSSerialize oInner = new DSSerialize();
+            oInner.Set(0, "inner");
+            oInner.Set(1, -12345678901L);
+            oInner.Set(2, 0);
+            oInner.Set(3, true);
+            ArrayList oList = new ArrayList();
+            oList.Add(-6.75);
+            oList.Add(1.5f);
+            oList.Add("");
+            DSSerialize oOuter = new DSSerialize(3);
+            oOuter.Set(0, "Hello");
+            oOuter.Set(1, oInner);
+            oOuter.Set(2, oList);
+            oOuter.Set(4, "after a gap");
+
+            DSSerialize oFromString = new DSSerialize(oOuter.Serialize());
+            DSSerialize oFromBytes = new DSSerialize();
+            oFromBytes.DeSerializeFromByteArray(oOuter.SerializeToByteArray(3));
+
+            foreach (DSSerialize oRead in new DSSerialize[] { oFromString, oFromBytes })
+            {
+                DSSerialize oReadInner = (DSSerialize)oRead.Get(1);
+                Assert.Equal(3, oRead.Version);
+                Assert.Equal("Hello", oRead.GetString(0));
+                Assert.Equal("inner", oReadInner.GetString(0));
+                Assert.Equal(-12345678901L, oReadInner.GetLong(1));
+                Assert.Equal(0, oReadInner.GetInt(2));
+                Assert.True(oReadInner.GetBool(3));
+                Assert.Equal(new object[] { -6.75, 1.5f, "" }, oRead.GetList(2).ToArray());
+                Assert.Null(oRead.Get(3));
+                Assert.Equal("after a gap", oRead.GetString(4));
+            }
+        }
+
+        [Fact]
+        public void PrimaryKeysAreDistinctAndComparedByValue()
+        {
+            DSNetPrimaryKeyGenerator oGenerator = new DSNetPrimaryKeyGenerator(5);
+            DSNetPKey oFirst = oGenerator.GetNewPrimarykey();
+            DSNetPKey oSecond = oGenerator.GetNewPrimarykey();
+            DSNetPKey oCopy = new DSNetPKey(-1, -1);
+            oCopy.DeSerialize(oSecond.Serialize());
+
+            Assert.NotEqual(oFirst.ToString(), oSecond.ToString());
+            Assert.Equal("5,1", oSecond.ToString());
+            Assert.True(oCopy == oSecond);
+            Assert.True(oFirst != oSecond);
+            Assert.Equal("0,0", new DSNetPrimaryKeyGenerator(DSNetPrimaryKeyGenerator.Empty).GetNewPrimarykey().ToString());
+        }
+
+        [Fact]
+        public void OptionsFormWithSliderAndComboBoxIsSavedLoadedAndUsed()
+        {
+            string sFile = Path.GetTempFileName();
+            DSForms oForms = new DSForms(null, null);
+            DSForm oForm = oForms.Add("frmOptions", new Vector2(40, 50), new Vector2(300, 200), false);
+            oForm.AddControl_Slider("sldVolume", new Point(10, 30), new Vector2(200, 20)).SetRange(80, 100);
+            ((DSSlider)oForm.GetControl("sldVolume")).Value = 90;
+            oForm.AddControl_ComboBox("cmbResolution", new Point(10, 60), new Vector2(200, 20), "");
+            oForms.SaveToFile(sFile, false);
+
+            DSForms oLoaded = new DSForms(null, null);
+            oLoaded.LoadFromFile(sFile);
+            File.Delete(sFile);
+            oForm = oLoaded.GetForm("frmOptions");
+            oForm.Visible = true;
+            DSSlider oSlider = (DSSlider)oForm.GetControl("sldVolume");
+            DSComboBox oCombo = (DSComboBox)oForm.GetControl("cmbResolution");
+            Assert.Equal(90, oSlider.Value);
+            Assert.Equal(new Point(10, 60), oCombo.Location);
+
+            // Only the user's changes raise the events, as the client's Options menu needs.
+            int nSliderEvents = 0;
+            int nComboEvents = 0;
+            oSlider.ValueChanged += delegate { nSliderEvents++; };
+            oCombo.Changed += delegate { nComboEvents++; };
+            oSlider.Value = 0;
+            oCombo.AddItem("1024 x 768", "1024x768");
+            oCombo.AddItem("800 x 600", "800x600");
+            oCombo.AddItem("640 x 480", "640x480");
+            oCombo.SetSelectedByData("640x480");
+            Assert.Equal(80, oSlider.Value);
+            Assert.Equal("640x480", oCombo.GetSelectedData());
+            Assert.Equal(0, nSliderEvents + nComboEvents);
+
+            // A press at the slider's right end gives its maximum; a press on the box opens the
+            // list and a press on its second row (rows are 14 high below the box) picks it.
+            ClickForm(oForm, 200, 40);
+            ClickForm(oForm, 50, 70);
+            ClickForm(oForm, 50, 80 + 14 + 5);
+            Assert.Equal(100, oSlider.Value);
+            Assert.Equal("800x600", oCombo.GetSelectedData());
+            Assert.Equal(1, nSliderEvents);
+            Assert.Equal(1, nComboEvents);
+        }
+
+        private static void ClickForm(DSForm oForm, float fX, float fY)
+        {
+            oForm.OnMouseDown(new Vector2(fX, fY), 0);
+            oForm.OnMouseUp(new Vector2(fX, fY), 0);
+        }
+
+        [Fact]
+        public void DevelopmentAppPathIsTheExeFolderWithEitherSlash()
+        {
+            string sExe = Environment.GetCommandLineArgs()[0];
+
+            Assert.Equal(Path.GetDirectoryName(sExe) + "\\", DSMisc.GetDevelopmentAppPath());
+        }
+    }
+}
