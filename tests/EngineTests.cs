@@ -119,6 +119,41 @@ namespace StellarLanes.Tests
         }
 
         [Fact]
+        public void SoundsPlayOnFreeBuffersUpToTheirLimit()
+        {
+            // One second of 8-bit mono wave at 100 bytes a second.
+            MemoryStream oWave = new MemoryStream();
+            BinaryWriter oWriter = new BinaryWriter(oWave);
+            oWriter.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            oWriter.Write(36 + 100);
+            oWriter.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            oWriter.Write(16);
+            oWriter.Write((short)1);
+            oWriter.Write((short)1);
+            oWriter.Write(100);
+            oWriter.Write(100);
+            oWriter.Write((short)1);
+            oWriter.Write((short)8);
+            oWriter.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            oWriter.Write(100);
+            oWriter.Write(new byte[100]);
+            DSResourceManager.GetGlobalInstance().LoadSound("EngineTests_One", new MemoryStream(oWave.ToArray()), 1L, 0);
+            DSResourceManager.GetGlobalInstance().LoadSound("EngineTests_Many", new MemoryStream(oWave.ToArray()), -1L, 0);
+            DSSoundWrapper oSound = new DSSoundWrapper(new System.Windows.Forms.Control());
+
+            Assert.Equal(-1, oSound.PlaySound("EngineTests_NotLoaded"));
+            Assert.Equal(0, oSound.PlaySound("EngineTests_Many"));
+            Assert.Equal(1, oSound.PlaySound("EngineTests_Many"));
+            Assert.Equal(0, oSound.PlaySound("EngineTests_One"));
+            Assert.Equal(0, oSound.PlaySound("EngineTests_One"));
+            Assert.True(oSound.SoundIsStillPlaying("EngineTests_One", 0));
+            oSound.StopPlayingSound("EngineTests_One", 0);
+            Assert.False(oSound.SoundIsStillPlaying("EngineTests_One", 0));
+            oSound.Muted = true;
+            Assert.Equal(-1, oSound.PlaySound("EngineTests_One"));
+        }
+
+        [Fact]
         public void DevelopmentAppPathIsTheExeFolderWithEitherSlash()
         {
             string sExe = Environment.GetCommandLineArgs()[0];
