@@ -93,7 +93,7 @@ namespace StellarLanes.Tests
 
                 oJoiner.QuitGame();
                 WaitFor(() => oHostLog.Contains("quit Pilot"), oHost);
-                Assert.Equal(1, oHost.Players.Count);
+                Assert.Single(oHost.Players);
             }
             finally
             {
