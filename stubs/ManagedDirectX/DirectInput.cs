@@ -42,8 +42,7 @@ namespace Microsoft.DirectX.DirectInput
     {
         Exclusive = 0x1,
         NonExclusive = 0x2,
-        Foreground = 0x4,
-        Background = 0x8
+        Foreground = 0x4
     }
 
     public enum DeviceDataFormat

@@ -29,7 +29,7 @@ namespace Microsoft.DirectX.DirectPlay
     public enum ConnectFlags { OkToQueryForAddressing = 0x1 }
 
     [Flags]
-    public enum FindHostsFlags { None = 0 }
+    public enum FindHostsFlags { }
 
     [Flags]
     public enum SendFlags { Guaranteed = 0x8 }

@@ -7,65 +7,44 @@ namespace Microsoft.DirectX.DirectSound
 
     public enum CooperativeLevel
     {
-        Normal = 1,
-        Priority = 2,
-        WritePrimary = 3
+        Priority = 2
     }
 
     [Flags]
     public enum BufferPlayFlags
     {
-        Default = 0,
-        Looping = 1
-    }
-
-    /// <summary>
-    /// Volume bounds in hundredths of a decibel.
-    /// </summary>
-    public enum Volume
-    {
-        Min = -10000,
-        Max = 0
+        Default = 0
     }
 
     public class BufferDescription
     {
         public bool ControlVolume { get; set; }
-        public bool ControlPan { get; set; }
-        public bool ControlFrequency { get; set; }
-        public bool GlobalFocus { get; set; }
     }
 
     public struct BufferStatus
     {
         public bool Playing { get; set; }
-        public bool Looping { get; set; }
     }
 
     /// <summary>
     /// The sound device; it outputs nothing.
     /// </summary>
-    public class Device : IDisposable
+    public class Device
     {
-        public Device() { }
-
         public void SetCooperativeLevel(Control oOwner, CooperativeLevel oLevel) { }
-
-        public void Dispose() { }
     }
 
     /// <summary>
-    /// A sound buffer holding the bytes it was made from. A wave file's header gives how long it plays, so Status
-    /// shows Playing from Play until that time has gone by (or until Stop; a looping play lasts until Stop).
+    /// A sound buffer holding the bytes of the sound it was made from. A wave file's header gives how long it plays,
+    /// so Status shows Playing from Play until that time has gone by or until Stop.
     /// </summary>
-    public class SecondaryBuffer : IDisposable
+    public class SecondaryBuffer
     {
         #region ====================== Variables
 
         private byte[] m_baData;
         private double m_nSeconds;
         private int m_nVolume;
-        private bool m_bLooping;
         private DateTime m_dtPlayEnds = DateTime.MinValue;
 
         #endregion
@@ -74,25 +53,23 @@ namespace Microsoft.DirectX.DirectSound
         public SecondaryBuffer(Stream oSource, BufferDescription oDescription, Device oDevice)
         {
             MemoryStream oCopy = new MemoryStream();
+            // Every buffer of a sound is made from the sound's one stream, so each reads it from the start.
+            if (oSource.CanSeek)
+            {
+                oSource.Position = 0;
+            }
             oSource.CopyTo(oCopy);
             m_baData = oCopy.ToArray();
             m_nSeconds = WaveSeconds(m_baData);
         }
 
-        public SecondaryBuffer(Stream oSource, Device oDevice) : this(oSource, new BufferDescription(), oDevice) { }
-
-        public byte[] Data
-        {
-            get { return m_baData; }
-        }
-
         /// <summary>
-        /// Hundredths of a decibel, from Volume.Min (silent) to Volume.Max (full).
+        /// Hundredths of a decibel, from -10000 (silent) to 0 (full).
         /// </summary>
         public int Volume
         {
             get { return m_nVolume; }
-            set { m_nVolume = Math.Max((int)DirectSound.Volume.Min, Math.Min((int)DirectSound.Volume.Max, value)); }
+            set { m_nVolume = Math.Max(-10000, Math.Min(0, value)); }
         }
 
         public BufferStatus Status
@@ -100,30 +77,22 @@ namespace Microsoft.DirectX.DirectSound
             get
             {
                 BufferStatus oStatus = new BufferStatus();
-                oStatus.Playing = (m_bLooping || DateTime.Now < m_dtPlayEnds);
-                oStatus.Looping = (oStatus.Playing && m_bLooping);
+                oStatus.Playing = (DateTime.Now < m_dtPlayEnds);
                 return oStatus;
             }
         }
 
         public void Play(int nPriority, BufferPlayFlags oFlags)
         {
-            m_bLooping = ((oFlags & BufferPlayFlags.Looping) != 0);
             m_dtPlayEnds = DateTime.Now.AddSeconds(m_nSeconds);
         }
 
         public void Stop()
         {
-            m_bLooping = false;
             m_dtPlayEnds = DateTime.MinValue;
         }
 
         public void SetCurrentPosition(int nPosition) { }
-
-        public void Dispose()
-        {
-            Stop();
-        }
 
         /// <summary>
         /// The playing time of RIFF/WAVE bytes: the data chunk's size over the fmt chunk's bytes per second; 0 for anything else.
