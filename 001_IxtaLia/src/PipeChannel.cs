@@ -75,17 +75,19 @@ namespace IxtaLia
         {
             PipeChannelData oData = oRemoteChannelData as PipeChannelData;
             string sIpcUrl = null;
+            IMessageSink oSink = null;
 
             // an object reference carries the pipe name of the server that handed it out
-            if (sUrl == null && oData != null)
-                sUrl = m_cSCHEME + oData.PipeName;
+            if (oData != null)
+                sUrl = m_cSCHEME + oData.PipeName + "/";
 
             sObjectURI = null;
             sIpcUrl = ToIpcUrl(sUrl);
             if (sIpcUrl == null)
                 return null;
 
-            return new PipeUrlSink(m_oClient.CreateMessageSink(sIpcUrl, null, out sObjectURI));
+            oSink = m_oClient.CreateMessageSink(sIpcUrl, null, out sObjectURI);
+            return oSink == null ? null : new PipeUrlSink(oSink);
         }
 
         public object ChannelData
