@@ -174,13 +174,13 @@ namespace BribeBex.StellarLanes.SharedDLL
 		private Location UpdateAIMovement(Location oLocationToMove, double nElapsedTime)
 		{
 			Location						oNewLoc = new Location(oLocationToMove);
-			DSMath.enumSHORTDISTTOANGLE		nShortestDist = DSMath.enumSHORTDISTTOANGLE.Either;
+			DSMath.enumSHORTDISTTOANGLE		nShortestDist = DSMath.enumSHORTDISTTOANGLE.enumSame;
 			double							nAngDiff = 0.0;
 			
 			if(this.m_oCurrentTarget != null) 
 			{
 				nAngDiff = this.GetAngleDiffToPrey(ref nShortestDist);
-				if(nShortestDist == DSMath.enumSHORTDISTTOANGLE.Right)
+				if(nShortestDist == DSMath.enumSHORTDISTTOANGLE.enumCW)
 				{
 					// Turn rate grows with the angle off target, with a floor of 2 and a cap at
 					// the max angular velocity; for example, a gap of 1.5 rad with a max of 4
@@ -209,7 +209,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 
 		public double GetAngleDiffToPrey()
 		{
-			DSMath.enumSHORTDISTTOANGLE		nShortestDist = DSMath.enumSHORTDISTTOANGLE.Either;
+			DSMath.enumSHORTDISTTOANGLE		nShortestDist = DSMath.enumSHORTDISTTOANGLE.enumSame;
 			
 			return this.GetAngleDiffToPrey(ref nShortestDist);
 		}

@@ -24,7 +24,7 @@ namespace BribeBex.StellarLanes.SharedDLL
         private int m_nMGridHeight = 0;
         private string m_sTexture_Editor = "";
         private string m_sTexture_Space = "";
-        private enumChassisDirection m_nDirection = enumChassisDirection.North;
+        private enumChassisDirection m_nDirection = enumChassisDirection.Up;
         //End Member Variables
 
         //Properties

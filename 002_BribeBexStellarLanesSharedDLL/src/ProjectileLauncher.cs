@@ -4,10 +4,6 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.Direct3DX;
-using BribeBex.StellarLanes.ClientDLL.Controller;
-using BribeBex.StellarLanes.ClientDLL.View;
-using BinarySerialization;
-using NetEntity;
 using IxtaLia;
 
 namespace BribeBex.StellarLanes.SharedDLL

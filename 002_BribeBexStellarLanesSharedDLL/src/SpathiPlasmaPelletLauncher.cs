@@ -2,10 +2,7 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.Direct3DX;
-using BribeBex.StellarLanes.ClientDLL.Controller;
 using BribeBex.StellarLanes.SharedDLL;
-using BinarySerialization;
-using NetEntity;
 using IxtaLia;
 
 namespace BribeBex.StellarLanes.SharedDLL
