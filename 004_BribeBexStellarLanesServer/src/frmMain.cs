@@ -801,7 +801,7 @@ namespace BribeBex.StellarLanes.Server
                     AddChatMsg(oSendingPlayer, "Asking for patch availability");
                     string sClientVersion = "";
                     string[] sFilesNeedingUpdate = null;
-                    SD.NetMsg.Rcv_IsPatchAvailable(oPacket, ref sClientVersion);
+                    SD.NetMsg.Rcv_IsPatchAvailable(oPacket, out sClientVersion);
 
                     //Get the list of files needing updates
                     sFilesNeedingUpdate = m_oFileServerUpdater.GetFilesNeedingUpdateFrom(sClientVersion);
@@ -818,7 +818,7 @@ namespace BribeBex.StellarLanes.Server
                     long nSenderSocketID = 0;
                     string sChat = "";
 
-                    SD.NetMsg.Rcv_LobbyChat(oPacket, ref nSenderSocketID, ref sChat);
+                    SD.NetMsg.Rcv_LobbyChat(oPacket, out nSenderSocketID, out sChat);
                     //The chat must come from the player it names
                     if (oSendingPlayer == null || nSenderSocketID != oSendingPlayer.SocketID)
                         return;
@@ -840,7 +840,7 @@ namespace BribeBex.StellarLanes.Server
                     SD.Session oSession = null;
                     DSNetworkPlayer oTargetPlayer = null;
 
-                    SD.NetMsg.Rcv_JoinSession(oPacket, ref sSessionGUID, ref nSocketID);
+                    SD.NetMsg.Rcv_JoinSession(oPacket, out sSessionGUID, out nSocketID);
                     //A player can only join a session for themselves
                     if (oSendingPlayer == null || nSocketID != oSendingPlayer.SocketID)
                         return;
@@ -882,7 +882,7 @@ namespace BribeBex.StellarLanes.Server
                     string sSessionGUID = "";
                     DSNetworkPlayer oTargetPlayer = null;
 
-                    SD.NetMsg.Rcv_QuitSession(oPacket, ref sSessionGUID, ref nSocketID);
+                    SD.NetMsg.Rcv_QuitSession(oPacket, out sSessionGUID, out nSocketID);
                     //A player can only quit a session for themselves
                     if (oSendingPlayer == null || nSocketID != oSendingPlayer.SocketID)
                         return;
@@ -912,7 +912,7 @@ namespace BribeBex.StellarLanes.Server
 
                         if (oSession != null)
                         {
-                            SD.NetMsg.Rcv_EntityUpdate(oPacket, ref sEntityGUID, ref oEntity, ref sPackedClasses);
+                            SD.NetMsg.Rcv_EntityUpdate(oPacket, out sEntityGUID, out oEntity, out sPackedClasses);
                             oOldEntity = oSession.GetEntity(sEntityGUID);
                             if (oOldEntity == null)
                             {
@@ -952,7 +952,7 @@ namespace BribeBex.StellarLanes.Server
 
                         if (oSession != null)
                         {
-                            SD.NetMsg.Rcv_EntityLiteUpdate(oPacket, ref sEntityGUID, ref oLocation);
+                            SD.NetMsg.Rcv_EntityLiteUpdate(oPacket, out sEntityGUID, out oLocation);
                             oEntity = oSession.GetEntity(sEntityGUID);
                             if (oEntity != null)
                             {
@@ -978,7 +978,7 @@ namespace BribeBex.StellarLanes.Server
                     DInput.Key oKey = DInput.Key.Escape;
                     bool bIsDown = false;
 
-                    SD.NetMsg.Rcv_EntityKeyPress(oPacket, ref sEntityGUID, ref oKey, ref bIsDown);
+                    SD.NetMsg.Rcv_EntityKeyPress(oPacket, out sEntityGUID, out oKey, out bIsDown);
                     if (oSendingPlayer != null)
                         if (m_oPlayerSocketIDToSessionGUIDLookup.ContainsKey(oSendingPlayer.SocketID) == true)
                         {
@@ -1009,7 +1009,7 @@ namespace BribeBex.StellarLanes.Server
                     string sChat = "", sSessionGUID = "";
                     SD.Session oSession = null;
 
-                    SD.NetMsg.Rcv_GameChat(oPacket, ref nSocketID, ref sChat);
+                    SD.NetMsg.Rcv_GameChat(oPacket, out nSocketID, out sChat);
                     //The chat must come from the player it names
                     if (oSendingPlayer == null || nSocketID != oSendingPlayer.SocketID)
                         return;
@@ -1040,7 +1040,7 @@ namespace BribeBex.StellarLanes.Server
                         oSession = (SD.Session)m_oActiveSessions.GetByKey(sSessionGUID);
                     if (oSession != null)
                     {
-                        SD.NetMsg.Rcv_SetEntityInPlayStatus(oPacket, ref sEntityGUID, ref bInPlay);
+                        SD.NetMsg.Rcv_SetEntityInPlayStatus(oPacket, out sEntityGUID, out bInPlay);
                         oEntity = oSession.GetEntity(sEntityGUID);
                         if (oEntity != null)
                         {
@@ -1063,7 +1063,7 @@ namespace BribeBex.StellarLanes.Server
                         oSession = (SD.Session)m_oActiveSessions.GetByKey(sSessionGUID);
                     if (oSession != null)
                     {
-                        SD.NetMsg.Rcv_EntityMessage(oPacket, ref sEntityGUID, ref nSocketID, ref sMsgDetails);
+                        SD.NetMsg.Rcv_EntityMessage(oPacket, out sEntityGUID, out nSocketID, out sMsgDetails);
                         oEntity = oSession.GetEntity(sEntityGUID);
                         oEntity.NetworkMessageReceived(oSession, nSocketID, sMsgDetails);
                         SendMsgOnToAllPlayersInSession(oSendingPlayer, oPacket, sSessionGUID);
@@ -1081,7 +1081,7 @@ namespace BribeBex.StellarLanes.Server
                         oSession = (SD.Session)m_oActiveSessions.GetByKey(sSessionGUID);
                     if (oSession != null)
                     {
-                        SD.NetMsg.Rcv_RemoveEntity(oPacket, ref sEntityGUID);
+                        SD.NetMsg.Rcv_RemoveEntity(oPacket, out sEntityGUID);
                         oEntity = oSession.GetEntity(sEntityGUID);
                         if (oEntity != null)
                         {
