@@ -5,7 +5,6 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using BribeBex.StellarLanes.SharedDLL;
 using IxtaLia;
-using IxtaLia.ResourceMgt;
 
 namespace BribeBex.StellarLanes.SharedDLL
 {
