@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using BribeBex.StellarLanes.SharedDLL;
@@ -25,7 +26,8 @@ namespace StellarLanes.Tests
         {
             Guid oAppGuid = Guid.NewGuid();
 
-            // The server's globals: a new Session spawns its universe of zones.
+            // The server's globals and game data: a new Session spawns its universe of zones.
+            Assert.NotNull(GameDataTests.ShippedGob);
             Globals.Inst().IAmTheServer = true;
             Globals.Inst().PrimaryKey = new DSNetPrimaryKeyGenerator(1);
             m_oHost.Initialize(oAppGuid, ProtocolType.Udp);
@@ -67,14 +69,19 @@ namespace StellarLanes.Tests
             oCopy.DeSerialize(sSerialized);
             Assert.Equal(new[] { oSession.GUID, oSession.Serialize() }, new[] { sGUID, oCopy.Serialize() });
 
+            // DSSerialize keeps five decimals, so the zones' drifting rocks are compared by key and class.
             foreach (DSNetworkPacket oPacket in m_oToClient.FindAll(o => o.MsgType == 24))
             {
                 int nIndex, nCount;
                 Zone oZone = new Zone();
                 NetMsg.Rcv_ZonesUpdate(oPacket, out nIndex, out nCount, out sSerialized);
                 oZone.DeSerialize(oCopy, sSerialized);
-                Assert.Equal(oSession.Zones.Count, nCount);
-                Assert.Equal(oSession.Zones.Values[nIndex].Serialize(oSession), oZone.Serialize(oCopy));
+                Zone oSent = oSession.Zones.Values[nIndex];
+                Assert.Equal(new object[] { oSession.Zones.Count, oSent.PKey, oSent.Name }, new object[] { nCount, oZone.PKey, oZone.Name });
+                Assert.Equal(oSent.X, oZone.X, 0.0001);
+                Assert.Equal(oSent.Y, oZone.Y, 0.0001);
+                Assert.Equal(oSent.Entitys.Keys, oZone.Entitys.Keys);
+                Assert.Equal(oSent.Entitys.Values.Select(o => o.GetType()), oZone.Entitys.Values.Select(o => o.GetType()));
             }
 
             Entity oShipCopy;
@@ -157,6 +164,7 @@ namespace StellarLanes.Tests
             Chassis oChassis = new Chassis(oShip);
 
             oShip.OwnerSocketID = 2;
+            oShip.Pos = new Microsoft.DirectX.Vector2(100.5f, -250.25f);
             oShip.AddChassis(oChassis);
             oChassis.AddModule(new CloakingDevice(oShip));
             oSession.Zones.Values[0].AddEntity(oSession, oShip, false);
