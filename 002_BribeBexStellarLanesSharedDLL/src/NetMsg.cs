@@ -75,7 +75,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 
 		public static void Send_IsPatchAvailable(DSNetworkWrapper oNetwork, string sClientVersion)
 		{
-			oNetwork.SendMsg(Guarenteed(new DSNetworkPacket((long)MsgType.IsPatchAvailable, sClientVersion)));
+			oNetwork.SendMsg(oNetwork.PlayerWhoIsHost, Guarenteed(new DSNetworkPacket((long)MsgType.IsPatchAvailable, sClientVersion)));
 		}
 
 		public static void Rcv_IsPatchAvailable(DSNetworkPacket oPacket, out string sClientVersion)
@@ -328,7 +328,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 
 		public static void Send_SetEntityInPlayStatus(DSNetworkWrapper oNetwork, Entity oEntity)
 		{
-			oNetwork.SendMsg(Guarenteed(new DSNetworkPacket((long)MsgType.SetEntityInPlayStatus, oEntity.PKey, oEntity.IsInPlay)));
+			oNetwork.SendMsg(oNetwork.PlayerWhoIsHost, Guarenteed(new DSNetworkPacket((long)MsgType.SetEntityInPlayStatus, oEntity.PKey, oEntity.IsInPlay)));
 		}
 
 		public static void Rcv_SetEntityInPlayStatus(DSNetworkPacket oPacket, out string sEntityPKey, out bool bInPlay)
@@ -338,11 +338,13 @@ namespace BribeBex.StellarLanes.SharedDLL
 		}
 
 		/// <summary>
-		/// A message from oFrom's copy of oEntity to every other copy of it (Entity.NetworkMessageReceived).
+		/// A message from oFrom's copy of oEntity to every other copy of it (Entity.NetworkMessageReceived):
+		/// the server sends it to all; a client sends it to the server, which passes it on in the session.
 		/// </summary>
 		public static void Send_EntityMessage(DSNetworkWrapper oNetwork, DSNetworkPlayer oFrom, Entity oEntity, long nMessageID, string sMessage)
 		{
-			oNetwork.SendMsg(Guarenteed(new DSNetworkPacket((long)MsgType.EntityMessage, oEntity.PKey, nMessageID, sMessage)));
+			oNetwork.SendMsg(oNetwork.IAmTheHost ? null : oNetwork.PlayerWhoIsHost,
+				Guarenteed(new DSNetworkPacket((long)MsgType.EntityMessage, oEntity.PKey, nMessageID, sMessage)));
 		}
 
 		public static void Rcv_EntityMessage(DSNetworkPacket oPacket, out string sEntityPKey, out long nMessageID, out string sMessage)
