@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.IO;
+using BribeBex.StellarLanes.SharedDLL;
+using IxtaLia;
+using Xunit;
+
+namespace StellarLanes.Tests
+{
+    /// <summary>
+    /// Runs alone, after the parallel tests: loading the gob and spawning a universe would slow
+    /// the network tests' timed resends.
+    /// </summary>
+    [CollectionDefinition("Game data", DisableParallelization = true)]
+    public class GameDataCollection
+    {
+    }
+
+    /// <summary>
+    /// The shipped game data (data/StellarLanes.gob) as the programs read it.
+    /// </summary>
+    [Collection("Game data")]
+    public class GameDataTests
+    {
+        private static readonly Lazy<DSGobFile> m_oGob = new Lazy<DSGobFile>(() =>
+        {
+            DSGobFile oGob = new DSGobFile();
+            oGob.LoadGobFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GobConstants.m_cGOBNAME), GobConstants.m_cGOBNAME);
+            return oGob;
+        });
+
+        /// <summary>
+        /// Loads the shipped gob once per test run (the resource manager takes each texture key once).
+        /// </summary>
+        public static DSGobFile ShippedGob
+        {
+            get { return m_oGob.Value; }
+        }
+
+        [Fact]
+        public void FormsFileHoldsEveryMenuControlTheClientCastsAndSettingsHaveTheReadersTypes()
+        {
+            // Form, type the client's frmMain casts to, control names.
+            string[] saLookups =
+            {
+                "frmMainMenu DSButton cmdExit cmdConnect cmdOptions cmdJoinGame",
+                "frmEnterIP DSButton cmdCancel cmdConnect",
+                "frmEnterIP DSEditBox txtIP",
+                "frmOptions DSSlider sldVolume",
+                "frmOptions DSCheckBox chkMute chkFullScreen",
+                "frmOptions DSComboBox cmbResolution",
+                "frmOptions DSButton cmdSave cmdCancel",
+                "frmOptions DSLabel lblVolumeNumber",
+                "frmResume DSButton cmdExitToMenu cmdOptionsInGame cmdExitGame cmdResumeGame",
+                "frmSelectProfile DSListBox lstProfiles",
+                "frmSelectProfile DSButton cmdCreateNew cmdSelect cmdCancel",
+                "frmNewProfile DSEditBox txtProfileName",
+                "frmNewProfile DSButton cmdCancel cmdCreate",
+                "frmConnecting DSLabel lblMessage lblPercent",
+                "frmLobby DSEditBox txtMessage",
+                "frmLobby DSListBox lstSessions lstLobbyChat lstUsers",
+                "frmLobby DSButton cmdSend cmdJoin cmdPostDownloadRestart cmdQuit",
+                "frmLobby DSLabel lblPostDownloadMessage lblSessionMessage lblFileDownloading_CurFileNumber " +
+                    "lblFileDownloading_Name lblFileDownloading_FileProgress lblFileDownloading_TotalProgress lblFileDownloadingMessage"
+            };
+            DSForms oForms = new DSForms(null, null);
+            DSGobTable oSettings = ShippedGob.GetTable(GobConstants.m_cTABLE_SETTINGS);
+
+            oForms.LoadFromStream(ShippedGob.GetTable(GobConstants.m_cTABLE_FORMS).File);
+
+            Assert.Equal(8, oForms.Count);
+            foreach (string sLookup in saLookups)
+            {
+                string[] saParts = sLookup.Split(' ');
+                DSForm oForm = oForms.GetForm(saParts[0]);
+                Type oType = typeof(DSForm).Assembly.GetType("IxtaLia." + saParts[1]);
+
+                for (int i = 2; i < saParts.Length; i++)
+                {
+                    Assert.True(oType.IsInstanceOfType(oForm.GetControl(saParts[i])), saParts[0] + "." + saParts[i]);
+                }
+            }
+            Assert.Equal("127.0.0.1", (string)oSettings.FindValue(0, GobConstants.m_cSETTING_SERVERIP));
+            Assert.Equal(5461, (int)oSettings.FindValue(0, GobConstants.m_cSETTING_SERVERPORT));
+            Assert.Equal("127.0.0.1", (string)oSettings.FindValue(0, GobConstants.m_cSETTING_FILESERVERIP));
+            Assert.Equal(8701L, (long)oSettings.FindValue(0, GobConstants.m_cSETTING_FILESERVERPORT));
+        }
+
+        [Fact]
+        public void StarterShipsAreBuiltFromTheShippedTablesWithEveryModulePlaceableAndPictured()
+        {
+            bool[] baSeen = new bool[2];
+            DSGobFile oGob = ShippedGob;
+
+            Globals.Inst().IAmTheServer = true;
+            if (Globals.Inst().GameEngine == null)
+            {
+                Globals.Inst().GameEngine = new DSGameEngine(null);
+                Globals.Inst().GameEngine.DirectPlay = new DSNetworkBuffered();
+            }
+            if (Globals.Inst().PrimaryKey == null)
+            {
+                Globals.Inst().PrimaryKey = new DSNetPrimaryKeyGenerator(1);
+            }
+            // A server session spawns its zones with Shagots and Vux built on generic modules 0 and 1.
+            Session oSession = new Session();
+
+            // The basic fighter has 5 chassis and the advanced one 6; each is picked at random.
+            for (int n = 0; n < 60 && !(baSeen[0] && baSeen[1]); n++)
+            {
+                ComplexEntity oShip = oSession.GetStarterShip();
+                baSeen[oShip.Chasses.Count - 5] = true;
+                foreach (Chassis oChassis in oShip.Chasses.Values)
+                {
+                    Assert.True(DSResourceManager.GetGlobalInstance().IsTextureLoaded(oChassis.Texture), oChassis.Texture);
+                    foreach (Module oModule in new ArrayList(oChassis.Modules.Values))
+                    {
+                        ArrayList oConflicts = null;
+
+                        Assert.True(DSResourceManager.GetGlobalInstance().IsTextureLoaded(oModule.Texture_Editor), oModule.Texture_Editor);
+                        oChassis.DelModule(oModule);
+                        Assert.True(oChassis.CanModuleBePlaced(oModule, oModule.XOffset, oModule.YOffset, ref oConflicts),
+                            oModule.Name + " on " + oChassis.Name);
+                        oChassis.AddModule(oModule);
+                    }
+                }
+            }
+            Assert.Equal(new[] { true, true }, baSeen);
+        }
+    }
+}
