@@ -41,7 +41,9 @@ namespace IxtaLia
                 }
                 else if (nLanguage == Languages.JScript)
                 {
-                    m_oProvider = new Microsoft.JScript.JScriptCodeProvider();
+                    // Made in a method of its own, so Microsoft.JScript (missing under Mono) is loaded
+                    // only when JScript is asked for.
+                    m_oProvider = CreateJScriptProvider();
                 }
                 else if (nLanguage == Languages.VB)
                 {
@@ -62,6 +64,12 @@ namespace IxtaLia
             {
                 throw new Exception("IxtaLia.DSCompiler.DSScripts", ex);
             }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static CodeDomProvider CreateJScriptProvider()
+        {
+            return new Microsoft.JScript.JScriptCodeProvider();
         }
 
         public void AddReference(string sReference)
@@ -287,8 +295,9 @@ namespace IxtaLia
 
                 try
                 {
-                    // The binding flags match only public static members.
-                    oType.InvokeMember(sFunctionCall, BindingFlags.Public | BindingFlags.Static | BindingFlags.InvokeMethod, null, oInstance, oaFunctionArguments);
+                    // The binding flags match public static members, and instance ones for the
+                    // instance that ExecuteMethod passes.
+                    oType.InvokeMember(sFunctionCall, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance | BindingFlags.InvokeMethod, null, oInstance, oaFunctionArguments);
                 }
                 catch (Exception exExec)
                 {
