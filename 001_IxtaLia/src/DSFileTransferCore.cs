@@ -73,9 +73,6 @@ namespace IxtaLia
 			// Register the new channel with the runtime
 			ChannelServices.RegisterChannel(m_oServerChannel,false);
 
-			// Register this object with the runtime
-			RemotingConfiguration.RegisterWellKnownServiceType(typeof(DSFileServer),"DSFileServer(" + nServerPort.ToString() + ")",WellKnownObjectMode.Singleton);
-
 			// Expose this object to other programs
 			RemotingServices.Marshal(this,"DSFileServer(" + nServerPort.ToString() + ")");
 		}

@@ -57,6 +57,8 @@ namespace BribeBex.StellarLanes.Server
 
             for (Int32 x = 0; x < m_oaFiles.Length; x++)
             {
+                if (!File.Exists(m_oaFiles[x].Path))
+                    continue;
                 // Clients fetch by bare file name, so names must stay unique. The description
                 // reads like "Recoil binary for Stellar Lanes."
                 m_oFileServer.HostFile(m_oaFiles[x].Path, Path.GetFileName(m_oaFiles[x].Path), Path.GetFileNameWithoutExtension(m_oaFiles[x].Path) + " binary for Stellar Lanes.");
