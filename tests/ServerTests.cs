@@ -15,6 +15,7 @@ namespace StellarLanes.Tests
     /// <summary>
     /// The server's window (frmMain) hosting on loopback, with two client peers in its lobby.
     /// </summary>
+    [Collection("Game data")]
     public class ServerTests : IDisposable
     {
         private const int m_cPORT = 46481;
@@ -26,14 +27,16 @@ namespace StellarLanes.Tests
         private readonly List<DSNetworkPacket> m_oToPilot2 = new List<DSNetworkPacket>();
 
         /// <summary>
-        /// Does what the server's OneTimeSceneInitialization does, but on a port of our own and
-        /// without the file server's fixed port.
+        /// Does what the server's OneTimeSceneInitialization does (the game data loaded once per
+        /// run), but on a port of our own and without the file server's fixed port.
         /// </summary>
         public ServerTests()
         {
             DSNetworkBuffered oNetwork;
 
+            Assert.NotNull(GameDataTests.ShippedGob);
             m_oServer.DSGameEngine = m_oEngine;
+            m_oServer.Show();
             typeof(DSGameEngine).GetMethod("InitializeDevices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_oEngine, null);
             oNetwork = m_oEngine.DirectPlay;
             oNetwork.Initialize(SD.MiscConstants.m_cAPPGUID, ProtocolType.Udp);
