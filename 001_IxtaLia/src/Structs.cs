@@ -31,10 +31,10 @@ namespace IxtaLia
     }
 
     //##############################################################################
-    //                             ListBoxItem struct
+    //                             ListBoxItem class
     //##############################################################################
 
-    public struct ListBoxItem
+    public class ListBoxItem
     {
         public string ItemText;
         public object ItemData;

@@ -23,7 +23,7 @@ namespace BribeBex.StellarLanes.Client
 		private double					m_nTimeSinceLastSwag = 0d;
 		private DSGameEngine            m_oGameEngine = null;
 		private FileDownloader			m_oFileDownloader = null;
-		private enumStates				m_nGameState = enumStates.MainMenu;
+		private enumStates				m_nGameState = enumStates.LoadingApp;
 		private BribeBexIntro			m_oDSIntro = null;
 		private Thread					m_oLoadingThread = null;
 		private double					m_nFadeAmount = 1d;
@@ -440,6 +440,99 @@ namespace BribeBex.StellarLanes.Client
 			{
 				this.m_oGameEngine.RenderRect2D(new Rectangle(0, 0, this.m_oGameEngine.ScreenWidth, this.m_oGameEngine.ScreenHeight),
 					Color.Black.ToArgb(), m_nFadeAmount);
+			}
+		}
+
+		/// <summary>
+		/// The client's frame loop (FrameMove): the intro, the loading of the gob file, the fades
+		/// into the main menu, the starscape behind it and, in game, the session.
+		/// </summary>
+		private void Advance(object sender, EventArgs e)
+		{
+			double			nElapsedTime = ((DSGameEngineArgs)e).ElapsedTime;
+			DSGobFile		oGobFile = null;
+			string			sGobPath = string.Empty;
+
+			if (m_nGameState == enumStates.LoadingApp)
+			{
+				// The intro draws from its own gob file.
+				if (Debugger.IsAttached)
+				{
+					sGobPath = DSMisc.GetDevelopmentAppPath() + @"..\DSIntro.gob";
+				}
+				else
+				{
+					sGobPath = DSMisc.GetDevelopmentAppPath() + @"DSIntro.gob";
+				}
+				oGobFile = new DSGobFile();
+				oGobFile.LoadGobFile(sGobPath);
+				m_oDSIntro = new BribeBexIntro(this.m_oGameEngine);
+				m_nGameState = enumStates.SplashScreen;
+			}
+			else if (m_nGameState == enumStates.SplashScreen)
+			{
+				m_oDSIntro.Advance(nElapsedTime);
+				if (m_oDSIntro.DoneWithIntro)
+				{
+					m_nGameState = enumStates.LoadingGobs;
+				}
+			}
+			else if (m_nGameState == enumStates.LoadingGobs)
+			{
+				if (m_oLoadingThread == null)
+				{
+					m_dtLoadingScreenPeriodStartTime = DateTime.Now;
+					m_oLoadingThread = new Thread(new ThreadStart(LoadingGOBThread));
+					m_oLoadingThread.Start();
+				}
+				else if (!m_oLoadingThread.IsAlive && m_nGobLoadingProgress >= 1d)
+				{
+					m_nFadeAmount = 1d;
+					m_nGameState = enumStates.FadingLoadingScreen;
+				}
+			}
+			else if (m_nGameState == enumStates.FadingLoadingScreen)
+			{
+				// The black drawn over the loading screen goes from transparent to solid...
+				m_nFadeAmount -= nElapsedTime;
+				if (m_nFadeAmount <= 0d)
+				{
+					m_nFadeAmount = 0d;
+					m_nGameState = enumStates.FadingInMainMenu;
+					StartMainForm(false);
+				}
+			}
+			else if (m_nGameState == enumStates.FadingInMainMenu)
+			{
+				// ...and back to transparent over the main menu.
+				m_nFadeAmount += nElapsedTime;
+				if (m_nFadeAmount >= 1d)
+				{
+					m_nFadeAmount = 1d;
+					m_nGameState = enumStates.MainMenu;
+				}
+			}
+			else if (m_nGameState == enumStates.InGame)
+			{
+				m_oSession.Advance(nElapsedTime);
+
+				// Every second our ship goes out in full, between the session's lite updates.
+				m_nTimeSinceLastSwag += nElapsedTime;
+				if (m_nTimeSinceLastSwag > 1d && Globals.Inst().OurShip != null)
+				{
+					m_nTimeSinceLastSwag = 0d;
+					NetMsg.Send_EntityUpdate(this.m_oGameEngine.DirectPlay,
+						this.m_oGameEngine.DirectPlay.PlayerWhoIsHost, m_oSession, Globals.Inst().OurShip);
+				}
+			}
+
+			// The stars drift behind the main menu.
+			if (m_oStarscape != null && (m_nGameState == enumStates.MainMenu ||
+				m_nGameState == enumStates.FadingInMainMenu))
+			{
+				m_oStarscape.AdvanceStarScape(1d, new Vector2(
+					(float)(Math.Cos(m_nStarMotionAngle) * m_nStarMotionMagnitude * nElapsedTime),
+					(float)(Math.Sin(m_nStarMotionAngle) * m_nStarMotionMagnitude * nElapsedTime)));
 			}
 		}
 
