@@ -1526,11 +1526,11 @@ namespace IxtaLia
 
         /// <summary>
         /// These are shared color constants: opaque white, fully transparent white and opaque
-        /// black.
+        /// black, given 0..1 (the int constructor takes 0..255, as the controls' font colors use it).
         /// </summary>
-        public readonly static Microsoft.DirectX.Direct3D.ColorValue WhiteColorValue = new Microsoft.DirectX.Direct3D.ColorValue(1, 1, 1, 1);
-        public readonly static Microsoft.DirectX.Direct3D.ColorValue TransparentWhite = new Microsoft.DirectX.Direct3D.ColorValue(1, 1, 1, 0);
-        public readonly static Microsoft.DirectX.Direct3D.ColorValue BlackColorValue = new Microsoft.DirectX.Direct3D.ColorValue(0, 0, 0, 1);
+        public readonly static Microsoft.DirectX.Direct3D.ColorValue WhiteColorValue = new Microsoft.DirectX.Direct3D.ColorValue(1f, 1f, 1f, 1f);
+        public readonly static Microsoft.DirectX.Direct3D.ColorValue TransparentWhite = new Microsoft.DirectX.Direct3D.ColorValue(1f, 1f, 1f, 0f);
+        public readonly static Microsoft.DirectX.Direct3D.ColorValue BlackColorValue = new Microsoft.DirectX.Direct3D.ColorValue(0f, 0f, 0f, 1f);
 
         /// <summary>
         /// New forms default to centering on screen. Only CenterScreen and Manual are supported;

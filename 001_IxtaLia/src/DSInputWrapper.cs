@@ -132,6 +132,9 @@ using Microsoft.DirectX.DirectInput;
             TopmostForm.Activated  += new EventHandler(this.frmSource_Activated);
 			TopmostForm.Deactivate += new EventHandler(this.frmSource_Deactivated);
 			TopmostForm.Load       += new EventHandler(this.frmSource_Load);
+            // Mono's X11 forms raise Activated only under a window manager; taking the focus
+            // acquires the devices too.
+            TopmostForm.GotFocus   += new EventHandler(this.frmSource_Activated);
 
             // Buffer
             m_baLastKeyboardState = new bool[238];

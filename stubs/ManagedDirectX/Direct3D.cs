@@ -750,6 +750,11 @@ namespace Microsoft.DirectX.Direct3D
             {
                 srcRectangle = new Rectangle(0, 0, srcTexture.Image.Width, srcTexture.Image.Height);
             }
+            // A transform that scales to nothing draws nothing (GDI+ refuses such a matrix).
+            if (Transform.M11 * Transform.M22 - Transform.M12 * Transform.M21 == 0)
+            {
+                return;
+            }
             Graphics oGraphics = m_oDevice.BackBufferGraphics;
             oGraphics.Transform = new System.Drawing.Drawing2D.Matrix(Transform.M11, Transform.M12, Transform.M21, Transform.M22, Transform.M41, Transform.M42);
             Rectangle oTarget = new Rectangle((int)(position.X - center.X), (int)(position.Y - center.Y), srcRectangle.Width, srcRectangle.Height);
