@@ -515,6 +515,16 @@ namespace IxtaLia
 							m_odDelegate_Error(new Exception("ThreadBlockedUDPDataReceive Failed.", oSocketEx));
 						}
 					}
+					else if (m_oUs == null && m_oUDPClient != null && m_bConnected)
+					{
+						// Outside Windows a refused join comes back here: the connect has failed.
+						m_bConnected = false;
+						lock (m_oUDPUnACKedGuarenteedPackets)
+						{
+							m_oUDPUnACKedGuarenteedPackets.Clear();
+						}
+						Connection(ResultCode.NoConnection, "The server refused the connection", false);
+					}
 				}
 				catch (ThreadAbortException)
 				{

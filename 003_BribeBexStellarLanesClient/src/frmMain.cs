@@ -1079,7 +1079,7 @@ namespace BribeBex.StellarLanes.Client
 			oForm = m_oGameEngine.Forms.GetForm(MenuConstants.m_cMENU_SELPROFILE);
 			oLst = (DSListBox)oForm.GetControl("lstProfiles");
 			oLst.Clear();
-			saFiles = Directory.GetFiles(DSMisc.GetDevelopmentAppPath(), "*.dat");
+			saFiles = Directory.GetFiles(DSMisc.GetDevelopmentAppPath(), "*.DAT");
 			foreach (string sFile in saFiles)
 			{
 				oProfile = new Profile();
