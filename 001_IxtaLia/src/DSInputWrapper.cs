@@ -1036,7 +1036,8 @@ using Microsoft.DirectX.DirectInput;
 			string	sError  = string.Empty;
 			try
 			{
-                if (this.Form.InvokeRequired)
+                // Without a window handle (closed) .NET reports no InvokeRequired, Mono does.
+                if (this.Form.InvokeRequired && this.Form.IsHandleCreated)
                 {
     				DelegateConvertMouse oDelegate = new DelegateConvertMouse(this.ConvertWinMousePointToOurMousePoint);
     				vRetVal = (Vector2)Form.Invoke(oDelegate);

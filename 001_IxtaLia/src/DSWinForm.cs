@@ -11,6 +11,13 @@ namespace IxtaLia
 	{
 		public event EventHandler MessageReceived;
 
+		public DSWinForm()
+		{
+			// The game sizes its window in pixels. Mono measures its default font wider than the
+			// designer's AutoScaleBaseSize and would widen the window on Load.
+			AutoScale = false;
+		}
+
 		protected override void WndProc(ref Message oMessage)
 		{
 			if (MessageReceived != null)

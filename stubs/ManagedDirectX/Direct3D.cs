@@ -473,6 +473,15 @@ namespace Microsoft.DirectX.Direct3D
                 m_oPresentParams.BackBufferWidth = m_oRenderWindow.ClientSize.Width;
                 m_oPresentParams.BackBufferHeight = m_oRenderWindow.ClientSize.Height;
             }
+            else
+            {
+                // Full screen: the display takes the back buffer's size, so the window covers it.
+                Form oForm = m_oRenderWindow.FindForm();
+                oForm.FormBorderStyle = FormBorderStyle.None;
+                oForm.StartPosition = FormStartPosition.Manual;
+                oForm.Location = Point.Empty;
+                oForm.ClientSize = new Size(m_oPresentParams.BackBufferWidth, m_oPresentParams.BackBufferHeight);
+            }
             if (m_oBackBufferGraphics != null)
             {
                 m_oBackBufferGraphics.Dispose();
