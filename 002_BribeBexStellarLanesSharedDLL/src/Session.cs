@@ -79,6 +79,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 		private int m_nModulePage = 0;
 		private int m_nSkinPage = 0;
 		private Starscape m_oStarscape;
+		private WaveManager m_oWaveManager = new WaveManager();
 		#endregion Variable Declarations
 
 		public event EventHandler LaunchResumeMenu;
@@ -87,6 +88,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 		public Session()
 		{
 			m_sGUID = DSMisc.GetGUID();
+			m_oWaveManager.GameEngine = Globals.Inst().GameEngine;
 			if (!Globals.Inst().IAmTheServer) {
 				m_oAlertManager = new AlertManager(Globals.Inst().GameEngine);
 				m_oStarscape = new Starscape(Globals.Inst().GameEngine);
@@ -155,6 +157,9 @@ namespace BribeBex.StellarLanes.SharedDLL
 
 				// Zones advances all the entities, etc.
 				m_oZones.Advance(this, nElapsedTime);
+
+				// The server starts the waves, the clients show them
+				m_oWaveManager.Advance(this, nElapsedTime);
 
 				// Transmit all the entitys that need to go out
 				TransmitEntitysNeedingToBeTransmitted_ServerOnly();
@@ -468,6 +473,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 				if (m_oAlertManager != null) {
 					m_oAlertManager.RenderAfterForms();
 				}
+				m_oWaveManager.Render2DAfterForms();
 
 				// Print the zone name in the upper right
 				oColor = GraphicConstants.m_cBASICCOLOR;
@@ -1798,8 +1804,10 @@ namespace BribeBex.StellarLanes.SharedDLL
 				}
 			} else if (sMessage == "+WaveOff") {
 				bValid = true;
+				m_oWaveManager.Active = false;
 			} else if (sMessage == "+WaveOn") {
 				bValid = true;
+				m_oWaveManager.Active = true;
 			} else if (sMessage == "+StopAll") {
 				bValid = true;
 				foreach (Zone oZone in m_oZones.Values) {
@@ -3032,6 +3040,10 @@ namespace BribeBex.StellarLanes.SharedDLL
 		public Zones Zones
 		{
 			get { return m_oZones;}
+		}
+		public WaveManager WaveManager
+		{
+			get { return m_oWaveManager; }
 		}
 		public double Width
 		{

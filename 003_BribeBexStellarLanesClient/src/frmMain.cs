@@ -2045,6 +2045,14 @@ namespace BribeBex.StellarLanes.Client
 						}
 					}
 				}
+				else if (oPacket.MsgType == 9)
+				{
+					// A session's first wave starts as its first player joins, before the zones are in
+					if (m_oSession != null)
+					{
+						m_oSession.WaveManager.DataReceived(oSendingPlayer, oPacket);
+					}
+				}
 				else if (oPacket.MsgType == 16)
 				{
 					long				nSocketID = 0L;
@@ -2318,6 +2326,11 @@ namespace BribeBex.StellarLanes.Client
 		{
 			int				nMissing = 0;
 
+			// The server's broadcasts (loot, experience, respawns) reach players in the lobby too
+			if (m_oSession == null)
+			{
+				return false;
+			}
 			foreach (Zone oZone in m_oSession.ReceivingZones)
 			{
 				if (oZone == null)
@@ -2400,6 +2413,8 @@ namespace BribeBex.StellarLanes.Client
 
 		private void ConnectToServer(string sIP, int nPort)
 		{
+			// A session left by exiting to the menu is not joined again
+			m_oSession = null;
 			this.m_oGameEngine.DirectPlay.JoinGame(m_oProfile.Name, sIP, nPort);
 			
 			StartWaitingToConnect(false);

@@ -832,6 +832,11 @@ namespace BribeBex.StellarLanes.Server
                     SendPlayerTheSessionList(oSendingPlayer);
                 }//eo if oPacket.MsgType == SESSION_GETLIST
 
+                else if (oPacket.MsgType == 1)
+                {
+                    SendPlayerThePlayerList(oSendingPlayer);
+                }//eo if oPacket.MsgType == PLAYER_GETLIST
+
                 else if (oPacket.MsgType == 7)
                 {
                     int nIndex = -1;
