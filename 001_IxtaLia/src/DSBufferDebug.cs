@@ -28,7 +28,12 @@ namespace IxtaLia
 				Thread.Sleep(10);
 			}
 
-			FlushBuffer();
+			// Written here: no thread can be started while the runtime shuts down (Mono ends the
+			// process on the attempt).
+			if(m_bDebugMode)
+			{
+				WriteToFileThread();
+			}
 		}
 		
 		public static DSBufferDebug Inst()
