@@ -346,6 +346,7 @@ namespace Microsoft.DirectX.Direct3D
         private TextureStateManagerCollection m_oTextureState = new TextureStateManagerCollection();
         private Transforms m_oTransform = new Transforms();
         private Texture[] m_oaTextures = new Texture[8];
+        private VertexBuffer m_oStreamSource;
 
         public event CancelEventHandler DeviceResizing;
 
@@ -437,6 +438,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes)
         {
+            m_oStreamSource = streamData;
         }
 
         /// <summary>
@@ -536,10 +538,31 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         /// <summary>
-        /// 3D primitives are not drawn by the stand-in.
+        /// A point list of the stream's vertices (a position and a colour each) paints one pixel per point,
+        /// through the world, view and projection transforms; other 3D primitives are not drawn.
         /// </summary>
         public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount)
         {
+            Array oaVertices = (m_oStreamSource == null) ? null : m_oStreamSource.Locked;
+            if (primitiveType != PrimitiveType.PointList || oaVertices == null)
+            {
+                return;
+            }
+            System.Reflection.FieldInfo[] oaFields = oaVertices.GetType().GetElementType().GetFields();
+            System.Reflection.FieldInfo oPosition = Array.Find(oaFields, o => o.FieldType == typeof(Vector3));
+            System.Reflection.FieldInfo oColor = Array.Find(oaFields, o => o.FieldType == typeof(int));
+            Matrix oTransform = m_oTransform.World * m_oTransform.View * m_oTransform.Projection;
+            for (int i = startVertex - m_oStreamSource.LockedFrom; i < startVertex - m_oStreamSource.LockedFrom + primitiveCount && i < oaVertices.Length; i++)
+            {
+                object oVertex = oaVertices.GetValue(i);
+                Vector3 vAt = Vector3.TransformCoordinate((Vector3)oPosition.GetValue(oVertex), oTransform);
+                int nX = (int)((vAt.X + 1) / 2 * Viewport.Width);
+                int nY = (int)((1 - vAt.Y) / 2 * Viewport.Height);
+                if (nX >= 0 && nY >= 0 && nX < m_oBackBuffer.Width && nY < m_oBackBuffer.Height)
+                {
+                    m_oBackBuffer.SetPixel(nX, nY, Color.FromArgb((oColor == null) ? -1 : (int)oColor.GetValue(oVertex)));
+                }
+            }
         }
 
         public void DrawUserPrimitives(PrimitiveType primitiveType, int primitiveCount, object vertexStreamZeroData)
@@ -891,9 +914,17 @@ namespace Microsoft.DirectX.Direct3D
         {
         }
 
+        /// <summary>
+        /// The vertices last locked (what DrawPrimitives reads), and the index of their first.
+        /// </summary>
+        internal Array Locked;
+        internal int LockedFrom;
+
         public Array Lock(int offsetToLockFrom, Type typeVertex, LockFlags flags, params int[] ranks)
         {
-            return Array.CreateInstance(typeVertex, ranks);
+            Locked = Array.CreateInstance(typeVertex, ranks);
+            LockedFrom = offsetToLockFrom / Marshal.SizeOf(typeVertex);
+            return Locked;
         }
 
         public void Unlock()
