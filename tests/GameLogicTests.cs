@@ -12,8 +12,10 @@ namespace StellarLanes.Tests
 {
     /// <summary>
     /// The game's logic as the programs join it: NetMsg packets between the server (host) and a
-    /// client (joiner) on loopback, read back by the matching Rcv methods.
+    /// client (joiner) on loopback, read back by the matching Rcv methods. Runs with the game data
+    /// tests: it shares their globals and spawns universes.
     /// </summary>
+    [Collection("Game data")]
     public class GameLogicTests : IDisposable
     {
         private const int m_cPORT = 46471;
