@@ -73,10 +73,9 @@ namespace IxtaLia
 			// Register the new channel with the runtime
 			ChannelServices.RegisterChannel(m_oServerChannel,false);
 
-			// Register this object with the runtime
-			RemotingConfiguration.RegisterWellKnownServiceType(typeof(DSFileServer),"DSFileServer(" + nServerPort.ToString() + ")",WellKnownObjectMode.Singleton);
-
-			// Expose this object to other programs
+			// Expose this object (its hosted files and events) to other programs under the well-known name
+			// the clients connect to. Registering the type as well under that name makes Marshal fail
+			// (the URI is in use) and would serve a second, empty instance.
 			RemotingServices.Marshal(this,"DSFileServer(" + nServerPort.ToString() + ")");
 		}
 		
