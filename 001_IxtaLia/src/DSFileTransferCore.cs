@@ -73,9 +73,7 @@ namespace IxtaLia
 			// Register the new channel with the runtime
 			ChannelServices.RegisterChannel(m_oServerChannel,false);
 
-			// Expose this object (its hosted files and events) to other programs under the well-known name
-			// the clients connect to. Registering the type as well under that name makes Marshal fail
-			// (the URI is in use) and would serve a second, empty instance.
+			// Expose this object to other programs
 			RemotingServices.Marshal(this,"DSFileServer(" + nServerPort.ToString() + ")");
 		}
 		
