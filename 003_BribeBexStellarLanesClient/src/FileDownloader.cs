@@ -180,12 +180,16 @@ namespace BribeBex.StellarLanes.Client
                     }
                 }
 
+                // Done with the file server: ends the client's transfer loop, which otherwise polls on
+                // and, aborted at exit, rethrows as a fatal error.
+                m_oFileClient.Dispose();
                 m_bDownloadingSuccessful = true;
 
                 RaiseFileTransferCompleteEvent( true, null );
             }
             catch ( Exception oEx )
             {
+                m_oFileClient.Dispose();
                 RaiseFileTransferCompleteEvent( false, oEx );
             }
         }

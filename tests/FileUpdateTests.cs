@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using BribeBex.StellarLanes.Client;
+using BribeBex.StellarLanes.Server;
+using BribeBex.StellarLanes.SharedDLL;
+using IxtaLia;
+using Xunit;
+
+namespace StellarLanes.Tests
+{
+    /// <summary>
+    /// Client updates: the server's patch answer (FileServerUpdater) and its file server (DSFileServer),
+    /// fetched from on loopback by the client's FileDownloader through DSFileClient.
+    /// </summary>
+    public class FileUpdateTests
+    {
+        private const int m_cFILESERVERPORT = 48701;
+
+        [Fact]
+        public void ACurrentClientNeedsNoFileAnOutdatedOneEveryListedFile()
+        {
+            // What Application.ProductVersion gives the client
+            string sClientVersion = typeof(FileDownloader).Assembly
+                .GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+            FileServerUpdater oUpdater = new FileServerUpdater();
+            List<string> oNames = new List<string>();
+
+            Assert.All(oUpdater.GetFilesNeedingUpdateFrom(sClientVersion), sFile => Assert.Null(sFile));
+            foreach (string sFile in oUpdater.GetFilesNeedingUpdateFrom("1.0.49.0"))
+            {
+                oNames.Add(sFile.Substring(sFile.LastIndexOfAny(new char[] { '/', '\\' }) + 1));
+            }
+            Assert.Equal(new[] { "StellarLanesClient.exe", "IxtaLia.dll", "StellarLanes.dll", "DSIntro.gob",
+                "StellarLanes.gob", "Recoil.exe", "StellarLanesServer.exe", "ShipBuilder.exe" }, oNames);
+        }
+
+        [Fact]
+        public void TheDownloaderFetchesServedFilesIntactWithProgressAndFailsOnAnUnservedOne()
+        {
+            string sServed = Path.Combine(Path.GetTempPath(), "FileUpdateTests");
+            byte[] oaBig = new byte[200000];
+            byte[] oaSmall = { 1, 2, 3 };
+            DSGobFile oGob = new DSGobFile();
+            DSGobTable oSettings = new DSGobTable();
+            // The server's file server runs in a domain of its own, as in its own program: each side
+            // registers a tcp channel.
+            AppDomain oServerDomain = AppDomain.CreateDomain("FileServer", null, AppDomain.CurrentDomain.SetupInformation);
+
+            new Random(5).NextBytes(oaBig);
+            Directory.CreateDirectory(sServed);
+            File.WriteAllBytes(Path.Combine(sServed, "Big.bin"), oaBig);
+            File.WriteAllBytes(Path.Combine(sServed, "Small.bin"), oaSmall);
+            oSettings.TableName = GobConstants.m_cTABLE_SETTINGS;
+            oSettings.AddColumn(GobConstants.m_cSETTING_FILESERVERIP);
+            oSettings.AddColumn(GobConstants.m_cSETTING_FILESERVERPORT, typeof(long));
+            oSettings.AddRow();
+            oSettings.SetData(GobConstants.m_cSETTING_FILESERVERIP, 0, "127.0.0.1");
+            oSettings.SetData(GobConstants.m_cSETTING_FILESERVERPORT, 0, (long)m_cFILESERVERPORT);
+            oGob.FileName = "FileUpdateTests.gob";
+            oGob.AddTable(oSettings);
+            DSResourceManager.GetGlobalInstance().LoadGob(oGob);
+            try
+            {
+                DSFileServer oServer = (DSFileServer)oServerDomain.CreateInstanceAndUnwrap(
+                    typeof(DSFileServer).Assembly.FullName, typeof(DSFileServer).FullName);
+                oServer.StartFileServer(m_cFILESERVERPORT);
+                oServer.HostFile(Path.Combine(sServed, "Big.bin"), "Big.bin", "Big binary for Stellar Lanes.");
+                oServer.HostFile(Path.Combine(sServed, "Small.bin"), "Small.bin", "Small binary for Stellar Lanes.");
+
+                // the server answers with its own paths; the client fetches by file name
+                HashSet<string> oProgress = new HashSet<string>();
+                DSFileDownloadCompletedEventArgs oDone = Download(
+                    new[] { Path.Combine(sServed, "Big.bin"), Path.Combine(sServed, "Small.bin") }, oProgress);
+                Assert.True(oDone.Successful, oDone.Error?.ToString());
+                Assert.Equal(oaBig, File.ReadAllBytes(Environment.CurrentDirectory + "\\Big.bin.dwnlded"));
+                Assert.Equal(oaSmall, File.ReadAllBytes(Environment.CurrentDirectory + "\\Small.bin.dwnlded"));
+                Assert.Contains("Big.bin 1 of 2 part way", oProgress);
+                Assert.Contains("Small.bin 2 of 2", oProgress);
+
+                oDone = Download(new[] { Path.Combine(sServed, "Missing.bin") }, oProgress);
+                Assert.False(oDone.Successful);
+                Assert.Contains("Missing.bin", oDone.Error.Message);
+            }
+            finally
+            {
+                DSResourceManager.GetGlobalInstance().RemoveGob(oGob.FileName);
+                AppDomain.Unload(oServerDomain);
+            }
+        }
+
+        /// <summary>
+        /// Downloads as the client's lobby does, noting "file n of m" for each progress event
+        /// (with "part way" while the file is partly in).
+        /// </summary>
+        private static DSFileDownloadCompletedEventArgs Download(string[] saFiles, HashSet<string> oProgress)
+        {
+            DSFileDownloadCompletedEventArgs oDone = null;
+            FileDownloader oDownloader = new FileDownloader();
+            ManualResetEvent oFinished = new ManualResetEvent(false);
+
+            oDownloader.FileTransferProgress += (oSender, e) =>
+            {
+                DSFileDownloadProgresEventArgs oArgs = (DSFileDownloadProgresEventArgs)e;
+                lock (oProgress)
+                {
+                    oProgress.Add(Path.GetFileName(oArgs.CurFile) + " " + oArgs.FileIndex + " of "
+                        + oArgs.NumberOfFiles + (oArgs.FileProgress > 0 && oArgs.FileProgress < 1 ? " part way" : ""));
+                }
+            };
+            oDownloader.FileTransferComplete += (oSender, e) =>
+            {
+                oDone = (DSFileDownloadCompletedEventArgs)e;
+                oFinished.Set();
+            };
+            oDownloader.DownloadFiles(saFiles);
+            Assert.True(oFinished.WaitOne(30000), "download timed out");
+            Assert.Equal(oDone.Successful, oDownloader.DownloadingSuccessful);
+            return oDone;
+        }
+    }
+}
