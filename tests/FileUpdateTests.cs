@@ -59,7 +59,8 @@ namespace StellarLanes.Tests
             oSettings.AddRow();
             oSettings.SetData(GobConstants.m_cSETTING_FILESERVERIP, 0, "127.0.0.1");
             oSettings.SetData(GobConstants.m_cSETTING_FILESERVERPORT, 0, (long)m_cFILESERVERPORT);
-            oGob.FileName = "FileUpdateTests.gob";
+            // sorts before the shipped gob another test may have loaded, so these settings are found first
+            oGob.FileName = "!FileUpdateTests.gob";
             oGob.AddTable(oSettings);
             DSResourceManager.GetGlobalInstance().LoadGob(oGob);
             try
