@@ -57,8 +57,12 @@ namespace BribeBex.StellarLanes.Server
 
             for (Int32 x = 0; x < m_oaFiles.Length; x++)
             {
+                // A missing file is not hosted, nor offered to outdated clients (whose download would fail on it).
                 if (!File.Exists(m_oaFiles[x].Path))
+                {
+                    m_oaFiles[x].Path = null;
                     continue;
+                }
                 // Clients fetch by bare file name, so names must stay unique. The description
                 // reads like "Recoil binary for Stellar Lanes."
                 m_oFileServer.HostFile(m_oaFiles[x].Path, Path.GetFileName(m_oaFiles[x].Path), Path.GetFileNameWithoutExtension(m_oaFiles[x].Path) + " binary for Stellar Lanes.");
@@ -70,7 +74,7 @@ namespace BribeBex.StellarLanes.Server
         public String[] GetFilesNeedingUpdateFrom(String sVersionToCheck)
         {
             // The result always has one slot per file. A current client gets all nulls, an
-            // outdated one gets every path, never a partial list.
+            // outdated one gets the path of every hosted file.
             String[] saRetVal = new String[m_oaFiles.Length];
             String sLatestVersion = "1.0.50"; //The most recent server version that noted file changes.
 
