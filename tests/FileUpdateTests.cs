@@ -38,7 +38,7 @@ namespace StellarLanes.Tests
         }
 
         [Fact]
-        public void TheDownloaderFetchesServedFilesIntactWithProgressAndFailsOnAnUnservedOne()
+        public void ServedFilesArriveIntactWithProgressRecoilPutsThemInPlaceAnUnservedOneFails()
         {
             string sServed = Path.Combine(Path.GetTempPath(), "FileUpdateTests");
             byte[] oaBig = new byte[200000];
@@ -73,7 +73,8 @@ namespace StellarLanes.Tests
 
                 // the server answers with its own paths; the client fetches by file name
                 HashSet<string> oProgress = new HashSet<string>();
-                DSFileDownloadCompletedEventArgs oDone = Download(
+                FileDownloader oDownloader = new FileDownloader();
+                DSFileDownloadCompletedEventArgs oDone = Download(oDownloader,
                     new[] { Path.Combine(sServed, "Big.bin"), Path.Combine(sServed, "Small.bin") }, oProgress);
                 Assert.True(oDone.Successful, oDone.Error?.ToString());
                 Assert.Equal(oaBig, File.ReadAllBytes(Environment.CurrentDirectory + "\\Big.bin.dwnlded"));
@@ -81,7 +82,17 @@ namespace StellarLanes.Tests
                 Assert.Contains("Big.bin 1 of 2 part way", oProgress);
                 Assert.Contains("Small.bin 2 of 2", oProgress);
 
-                oDone = Download(new[] { Path.Combine(sServed, "Missing.bin") }, oProgress);
+                // as on exit: Recoil puts the downloads in place of the files
+                string sFile = Environment.CurrentDirectory + "\\Big.bin";
+                File.WriteAllText(sFile, "old");
+                oDownloader.ReplaceExecutables(false);
+                for (int i = 0; i < 100 && File.Exists(sFile + ".dwnlded"); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(oaBig, File.ReadAllBytes(sFile));
+
+                oDone = Download(new FileDownloader(), new[] { Path.Combine(sServed, "Missing.bin") }, oProgress);
                 Assert.False(oDone.Successful);
                 Assert.Contains("Missing.bin", oDone.Error.Message);
             }
@@ -96,10 +107,10 @@ namespace StellarLanes.Tests
         /// Downloads as the client's lobby does, noting "file n of m" for each progress event
         /// (with "part way" while the file is partly in).
         /// </summary>
-        private static DSFileDownloadCompletedEventArgs Download(string[] saFiles, HashSet<string> oProgress)
+        private static DSFileDownloadCompletedEventArgs Download(FileDownloader oDownloader, string[] saFiles,
+            HashSet<string> oProgress)
         {
             DSFileDownloadCompletedEventArgs oDone = null;
-            FileDownloader oDownloader = new FileDownloader();
             ManualResetEvent oFinished = new ManualResetEvent(false);
 
             oDownloader.FileTransferProgress += (oSender, e) =>

@@ -201,7 +201,8 @@ namespace BribeBex.StellarLanes.Client
             string sDownloadLoc = string.Empty;
             string sFilePath = string.Empty;
 
-            sBinarySwap = "\"" + System.Environment.CurrentDirectory + "\\Recoil.EXE\"";
+            // The program's path as is: Mono starts no file by a quoted, backslashed or differently cased name.
+            sBinarySwap = Path.Combine( System.Environment.CurrentDirectory, "Recoil.exe" );
 
             for ( int i = 0; i < m_saFilesNeedingDownloading.Length; i++ )
             {
