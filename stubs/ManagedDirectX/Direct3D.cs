@@ -473,6 +473,15 @@ namespace Microsoft.DirectX.Direct3D
                 m_oPresentParams.BackBufferWidth = m_oRenderWindow.ClientSize.Width;
                 m_oPresentParams.BackBufferHeight = m_oRenderWindow.ClientSize.Height;
             }
+            else
+            {
+                // Full screen: the display takes the back buffer's size, so the window covers it.
+                Form oForm = m_oRenderWindow.FindForm();
+                oForm.FormBorderStyle = FormBorderStyle.None;
+                oForm.StartPosition = FormStartPosition.Manual;
+                oForm.Location = Point.Empty;
+                oForm.ClientSize = new Size(m_oPresentParams.BackBufferWidth, m_oPresentParams.BackBufferHeight);
+            }
             if (m_oBackBufferGraphics != null)
             {
                 m_oBackBufferGraphics.Dispose();
@@ -749,6 +758,11 @@ namespace Microsoft.DirectX.Direct3D
             if (srcRectangle.Width == 0 || srcRectangle.Height == 0)
             {
                 srcRectangle = new Rectangle(0, 0, srcTexture.Image.Width, srcTexture.Image.Height);
+            }
+            // A transform that scales to nothing draws nothing (GDI+ refuses such a matrix).
+            if (Transform.M11 * Transform.M22 - Transform.M12 * Transform.M21 == 0)
+            {
+                return;
             }
             Graphics oGraphics = m_oDevice.BackBufferGraphics;
             oGraphics.Transform = new System.Drawing.Drawing2D.Matrix(Transform.M11, Transform.M12, Transform.M21, Transform.M22, Transform.M41, Transform.M42);
