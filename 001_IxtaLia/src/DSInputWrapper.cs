@@ -132,6 +132,9 @@ using Microsoft.DirectX.DirectInput;
             TopmostForm.Activated  += new EventHandler(this.frmSource_Activated);
 			TopmostForm.Deactivate += new EventHandler(this.frmSource_Deactivated);
 			TopmostForm.Load       += new EventHandler(this.frmSource_Load);
+            // Mono's X11 forms raise Activated only under a window manager; taking the focus
+            // acquires the devices too.
+            TopmostForm.GotFocus   += new EventHandler(this.frmSource_Activated);
 
             // Buffer
             m_baLastKeyboardState = new bool[238];
@@ -1033,7 +1036,8 @@ using Microsoft.DirectX.DirectInput;
 			string	sError  = string.Empty;
 			try
 			{
-                if (this.Form.InvokeRequired)
+                // Without a window handle (closed) .NET reports no InvokeRequired, Mono does.
+                if (this.Form.InvokeRequired && this.Form.IsHandleCreated)
                 {
     				DelegateConvertMouse oDelegate = new DelegateConvertMouse(this.ConvertWinMousePointToOurMousePoint);
     				vRetVal = (Vector2)Form.Invoke(oDelegate);
