@@ -180,12 +180,16 @@ namespace BribeBex.StellarLanes.Client
                     }
                 }
 
+                // Done with the file server: ends the client's transfer loop, which otherwise polls on
+                // and, aborted at exit, rethrows as a fatal error.
+                m_oFileClient.Dispose();
                 m_bDownloadingSuccessful = true;
 
                 RaiseFileTransferCompleteEvent( true, null );
             }
             catch ( Exception oEx )
             {
+                m_oFileClient.Dispose();
                 RaiseFileTransferCompleteEvent( false, oEx );
             }
         }
@@ -197,7 +201,8 @@ namespace BribeBex.StellarLanes.Client
             string sDownloadLoc = string.Empty;
             string sFilePath = string.Empty;
 
-            sBinarySwap = "\"" + System.Environment.CurrentDirectory + "\\Recoil.EXE\"";
+            // The program's path as is: Mono starts no file by a quoted, backslashed or differently cased name.
+            sBinarySwap = Path.Combine( System.Environment.CurrentDirectory, "Recoil.exe" );
 
             for ( int i = 0; i < m_saFilesNeedingDownloading.Length; i++ )
             {
