@@ -54,6 +54,7 @@ namespace StellarLanes.Tests
             File.WriteAllBytes(Path.Combine(sServed, "Big.bin"), oaBig);
             File.WriteAllBytes(Path.Combine(sServed, "Small.bin"), oaSmall);
             oSettings.TableName = GobConstants.m_cTABLE_SETTINGS;
+            oSettings.TableType = enumTableType.DataTable; // not a texture for the resource manager to load
             oSettings.AddColumn(GobConstants.m_cSETTING_FILESERVERIP);
             oSettings.AddColumn(GobConstants.m_cSETTING_FILESERVERPORT, typeof(long));
             oSettings.AddRow();
