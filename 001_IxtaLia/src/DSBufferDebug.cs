@@ -28,7 +28,11 @@ namespace IxtaLia
 				Thread.Sleep(10);
 			}
 
-			FlushBuffer();
+			// The last flush writes here: a finalizer run as the runtime shuts down can start no thread.
+			if(m_bDebugMode)
+			{
+				WriteToFileThread();
+			}
 		}
 		
 		public static DSBufferDebug Inst()
