@@ -28,8 +28,7 @@ namespace IxtaLia
 				Thread.Sleep(10);
 			}
 
-			// Written here: no thread can be started while the runtime shuts down (Mono ends the
-			// process on the attempt).
+			// The last flush writes here: a finalizer run as the runtime shuts down can start no thread.
 			if(m_bDebugMode)
 			{
 				WriteToFileThread();
