@@ -43,6 +43,7 @@ namespace StellarLanes.Tests
             m_oServerEngine.DirectPlay.QuitGame();
             m_oServer.Dispose();
             m_oClient.Dispose();
+            DropEngineTextures();
             Use(m_oGlobalsBefore);
         }
 
@@ -155,16 +156,14 @@ namespace StellarLanes.Tests
         /// <summary>
         /// The client as its Main and engine start it, with the game data already loaded. The
         /// engine adds its own textures to the resource manager, as in a process of its own:
-        /// those of an earlier test's client are dropped first.
+        /// another client's are dropped before and after.
         /// </summary>
         private void StartClient()
         {
             Client.frmMain oClient = m_oClient;
             DSGobTable oForms = GameDataTests.ShippedGob.GetTable(GobConstants.m_cTABLE_FORMS);
-            DSSortedList oTextures = (DSSortedList)typeof(DSResourceManager).GetField("m_oLoadedTextures", m_cMEMBERS).GetValue(DSResourceManager.GetGlobalInstance());
 
-            foreach (string sKey in oTextures.Keys.Cast<string>().Where(s => s.StartsWith("System_")).ToList())
-                oTextures.Remove(sKey);
+            DropEngineTextures();
             Use(null);
             oClient.DSGameEngine = new DSGameEngine(oClient, "", false);
             oClient.SetDeviceSettings(null, EventArgs.Empty);
@@ -256,6 +255,14 @@ namespace StellarLanes.Tests
                     oWhileWaiting();
                 return ClientField("m_nGameState").ToString() == "InGame";
             }, 60);
+        }
+
+        private static void DropEngineTextures()
+        {
+            DSSortedList oTextures = (DSSortedList)typeof(DSResourceManager).GetField("m_oLoadedTextures", m_cMEMBERS).GetValue(DSResourceManager.GetGlobalInstance());
+
+            foreach (string sKey in oTextures.Keys.Cast<string>().Where(s => s.StartsWith("System_")).ToList())
+                oTextures.Remove(sKey);
         }
 
         private Session ServerSession(string sGUID)
