@@ -782,8 +782,10 @@ namespace Microsoft.DirectX.Direct3D
             {
                 srcRectangle = new Rectangle(0, 0, srcTexture.Image.Width, srcTexture.Image.Height);
             }
-            // A transform that scales to nothing draws nothing (GDI+ refuses such a matrix).
-            if (Transform.M11 * Transform.M22 - Transform.M12 * Transform.M21 == 0)
+            // A transform that scales to nothing, or by x/0 as a sprite clipped to nothing does,
+            // draws nothing (GDI+ refuses such a matrix).
+            float nDeterminant = Transform.M11 * Transform.M22 - Transform.M12 * Transform.M21;
+            if (nDeterminant == 0 || float.IsNaN(nDeterminant) || float.IsInfinity(nDeterminant))
             {
                 return;
             }
