@@ -1382,9 +1382,13 @@ namespace IxtaLia
 							oGuarenteedPacket = new DSNetworkGuarenteedPacket();
 							oGuarenteedPacket.Packet = oPacket;
 							oGuarenteedPacket.TimeLastSent = DSMisc.GetQueryPerformanceCounter();
-							if (!m_oUDPUnACKedGuarenteedPackets.ContainsKey(oPacket.MessageID))
+							// The ACK thread resends and the receiving thread removes from this list under its lock
+							lock (m_oUDPUnACKedGuarenteedPackets)
 							{
-								m_oUDPUnACKedGuarenteedPackets.Add(oPacket.MessageID, oGuarenteedPacket);
+								if (!m_oUDPUnACKedGuarenteedPackets.ContainsKey(oPacket.MessageID))
+								{
+									m_oUDPUnACKedGuarenteedPackets.Add(oPacket.MessageID, oGuarenteedPacket);
+								}
 							}
 						}
 						else
