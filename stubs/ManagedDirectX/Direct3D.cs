@@ -789,7 +789,9 @@ namespace Microsoft.DirectX.Direct3D
             }
             Graphics oGraphics = m_oDevice.BackBufferGraphics;
             oGraphics.Transform = new System.Drawing.Drawing2D.Matrix(Transform.M11, Transform.M12, Transform.M21, Transform.M22, Transform.M41, Transform.M42);
-            Rectangle oTarget = new Rectangle((int)(position.X - center.X), (int)(position.Y - center.Y), srcRectangle.Width, srcRectangle.Height);
+            // The corner moves in the sprite's own units before the transform, kept fractional: scaled up, a cut-off fraction would move the picture by many pixels.
+            oGraphics.TranslateTransform(position.X - center.X, position.Y - center.Y);
+            Rectangle oTarget = new Rectangle(0, 0, srcRectangle.Width, srcRectangle.Height);
             Color cColor = Color.FromArgb(color);
             if (cColor.ToArgb() == Color.White.ToArgb())
             {
