@@ -35,9 +35,11 @@ namespace StellarLanes.Tests
 
         public void Dispose()
         {
-            // The server logs each quit through its window, so it runs frames until both are out.
+            // The server logs each quit through its window, so it runs frames until each is out; one
+            // at a time, as it passes a quit on to the players still there.
             Use(m_oClientGlobals);
             Call(m_oClient, "cmdExitToMenu_Click", null, EventArgs.Empty);
+            WaitFor(() => m_oServerEngine.DirectPlay.Players.Count == 2);
             m_oWingman.QuitGame();
             WaitFor(() => m_oServerEngine.DirectPlay.Players.Count == 1);
             m_oServerEngine.DirectPlay.QuitGame();
