@@ -78,7 +78,7 @@ namespace StellarLanes.Tests
             DSComboBox oResolution = (DSComboBox)oOptions.GetControl("cmbResolution");
             try
             {
-                Click(MenuConstants.m_cMENU_MAIN, "cmdOptions");
+                OpenOptions();
                 Click(MenuConstants.m_cMENU_OPTIONS, "chkMute");
                 Click(MenuConstants.m_cMENU_OPTIONS, "chkFullScreen");
                 // Opened and closed, then a key down from 800 x 600.
@@ -93,7 +93,7 @@ namespace StellarLanes.Tests
                 Assert.True(m_oClient.Value.DSGameEngine.DirectSound.Muted);
 
                 // Changes left with Cancel are taken back from the ini.
-                Click(MenuConstants.m_cMENU_MAIN, "cmdOptions");
+                OpenOptions();
                 Click(MenuConstants.m_cMENU_OPTIONS, "chkMute");
                 Assert.False(m_oClient.Value.DSGameEngine.DirectSound.Muted);
                 Click(MenuConstants.m_cMENU_OPTIONS, "cmdCancel");
@@ -141,6 +141,16 @@ namespace StellarLanes.Tests
                 File.Delete(oProfile.GetFileName());
                 File.Delete(oProfile.GetTempFileName());
             }
+        }
+
+        /// <summary>
+        /// Opening the options sets the volume slider, and the mute box ignores a click within 0.1 s
+        /// of a volume change: a user's click comes later.
+        /// </summary>
+        private static void OpenOptions()
+        {
+            Click(MenuConstants.m_cMENU_MAIN, "cmdOptions");
+            System.Threading.Thread.Sleep(150);
         }
 
         private static void Call(object oTarget, string sMethod)

@@ -154,6 +154,24 @@ namespace StellarLanes.Tests
             Assert.Equal(1, ClientSession().WaveManager.CurrentWave);
         }
 
+        [Fact]
+        public void APilotWhoseShipDiesIsRespawnedInANewOne()
+        {
+            string sGUID;
+            ComplexEntity oDeadShip;
+
+            Start(46495);
+            sGUID = StartSession();
+            Join(sGUID, null);
+            oDeadShip = m_oClientGlobals.OurShip;
+            oDeadShip.IsDead = true;
+
+            // The server respawns a pilot six seconds after the ship's death.
+            WaitFor(() => m_oClientGlobals.OurShip != oDeadShip, 20);
+            Assert.False(m_oClientGlobals.OurShip.IsDead);
+            Assert.Equal(m_oClient.DSGameEngine.DirectPlay.Me.SocketID, m_oClientGlobals.OurShip.OwnerSocketID);
+        }
+
         #region The programs
         /// <summary>
         /// The client as its Main and engine start it, with the game data already loaded. The

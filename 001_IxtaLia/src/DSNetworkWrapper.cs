@@ -1052,6 +1052,11 @@ namespace IxtaLia
 			{
 				long nMsgType;
 
+				// QuitGame aborts this thread, perhaps in the middle of a packet: that is no error.
+				if ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+				{
+					return;
+				}
 				m_oDebug.WriteToDebug(2L, "Error: " + oEx.Message + " (Robin's special box - " + nDebugStep.ToString() + ")");
 				System.Windows.Forms.MessageBox.Show(oEx.StackTrace, "Robin's special box - " + nDebugStep.ToString());
 
