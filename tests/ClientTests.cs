@@ -33,6 +33,7 @@ namespace StellarLanes.Tests
             oClient.OneTimeSceneInitialization(null, null);
             oClient.DSGameEngine.Forms.LoadFromStream(oFormsFile);
             Call(oClient, "InitMenuEvents");
+            Call(oClient, "frmMain_Load", null, EventArgs.Empty);
             Form(oClient, MenuConstants.m_cMENU_MAIN).Visible = true;
             return oClient;
         });
@@ -110,8 +111,10 @@ namespace StellarLanes.Tests
         }
 
         [Fact]
-        public void ConnectIsEnabledOnlyWhileTheIPBoxHoldsText()
+        public void ConnectIsEnabledOnlyWhileTheIPBoxHoldsTextAndARefusedConnectEndsOnTheMainMenu()
         {
+            System.Windows.Forms.Timer oAnswer = new System.Windows.Forms.Timer();
+            bool bAnswered = false;
             Profile oProfile = new Profile();
             oProfile.Name = "test" + Guid.NewGuid().ToString("N").Substring(0, 8);
             oProfile.SaveToFile(true);
@@ -134,7 +137,36 @@ namespace StellarLanes.Tests
                 Assert.True(oConnect.Enabled);
                 Press(MenuConstants.m_cMENU_ENTERIP, Key.BackSpace);
                 Assert.False(oConnect.Enabled);
-                Click(MenuConstants.m_cMENU_ENTERIP, "cmdCancel");
+
+                // No server listens on 127.0.0.2: the join comes back refused, and the user answers
+                // the "Connect failed" box with OK.
+                oAnswer.Interval = 200;
+                oAnswer.Tick += (o, e) =>
+                {
+                    foreach (System.Windows.Forms.Form oBox in System.Windows.Forms.Application.OpenForms)
+                    {
+                        if (oBox.Modal)
+                        {
+                            bAnswered = true;
+                            oBox.Close();
+                            return;
+                        }
+                    }
+                };
+                Type(MenuConstants.m_cMENU_ENTERIP, "txtIP", "127.0.0.2");
+                Click(MenuConstants.m_cMENU_ENTERIP, "cmdConnect");
+                Assert.True(Form(MenuConstants.m_cMENU_WAITTOCONNECT).Visible);
+                oAnswer.Start();
+                for (DateTime dtStart = DateTime.Now; !bAnswered && (DateTime.Now - dtStart).TotalSeconds < 10d; )
+                {
+                    // What the engine does each frame.
+                    m_oClient.Value.DSGameEngine.DirectPlay.ProccessBufferedEvents();
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                oAnswer.Stop();
+                Assert.True(bAnswered);
+                Assert.False(Form(MenuConstants.m_cMENU_WAITTOCONNECT).Visible);
+                Assert.True(Form(MenuConstants.m_cMENU_MAIN).Visible);
             }
             finally
             {
@@ -153,9 +185,9 @@ namespace StellarLanes.Tests
             System.Threading.Thread.Sleep(150);
         }
 
-        private static void Call(object oTarget, string sMethod)
+        private static void Call(object oTarget, string sMethod, params object[] oaArgs)
         {
-            oTarget.GetType().GetMethod(sMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oTarget, null);
+            oTarget.GetType().GetMethod(sMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oTarget, oaArgs);
         }
 
         private static DSForm Form(frmMain oClient, string sName)
@@ -183,14 +215,14 @@ namespace StellarLanes.Tests
         }
 
         /// <summary>
-        /// Clicks the box and types lower-case letters and digits into it (keys without Shift).
+        /// Clicks the box and types lower-case letters, digits and periods into it (keys without Shift).
         /// </summary>
         private static void Type(string sForm, string sControl, string sText)
         {
             Click(sForm, sControl);
             foreach (char c in sText.ToUpper())
             {
-                Press(sForm, (Key)Enum.Parse(typeof(Key), char.IsDigit(c) ? "D" + c : c.ToString()));
+                Press(sForm, c == '.' ? Key.Period : (Key)Enum.Parse(typeof(Key), char.IsDigit(c) ? "D" + c : c.ToString()));
             }
             Assert.Equal(sText, ((DSEditBox)Form(sForm).GetControl(sControl)).Text);
         }

@@ -2312,6 +2312,8 @@ namespace BribeBex.StellarLanes.Client
 				else
 				{
 					MessageBox.Show("Connect failed: " + sDescription);
+					StartMainForm(false);
+					SwitchMenus(MenuConstants.m_cMENU_WAITTOCONNECT, MenuConstants.m_cMENU_MAIN);
 				}
 			}
 		}
