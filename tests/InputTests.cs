@@ -20,7 +20,7 @@ namespace StellarLanes.Tests
             public void RaiseActivated() { OnActivated(EventArgs.Empty); }
             public void RaiseKeyDown(Keys nKey) { OnKeyDown(new KeyEventArgs(nKey)); }
             public void RaiseKeyUp(Keys nKey) { OnKeyUp(new KeyEventArgs(nKey)); }
-            public void RaiseMouseMove(int nX, int nY) { OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, nX, nY, 0)); }
+            public void RaiseMouseMove(int nX, int nY, MouseButtons nHeld = MouseButtons.None) { OnMouseMove(new MouseEventArgs(nHeld, 0, nX, nY, 0)); }
             public void RaiseMouseDown(int nX, int nY) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, nX, nY, 0)); }
         }
 
@@ -36,8 +36,9 @@ namespace StellarLanes.Tests
                 oInput.UseAbsoluteMouseCoordinates = false;
                 oInput.RegisterDelegate_KeyboardKeyDown(delegate(Key oKey, bool[] baState) { oSeen.Add("down " + oKey + " " + baState[(int)Key.A]); return false; });
                 oInput.RegisterDelegate_KeyboardKeyUp(delegate(Key oKey, bool[] baState) { oSeen.Add("up " + oKey + " " + baState[(int)Key.A]); return false; });
-                oInput.RegisterDelegate_MouseMoved(delegate(Microsoft.DirectX.Vector2 vPos, MouseState oState, bool[] baButtons) { oSeen.Add("moved " + oState.X + "," + oState.Y); return false; });
+                oInput.RegisterDelegate_MouseMoved(delegate(Microsoft.DirectX.Vector2 vPos, MouseState oState, bool[] baButtons) { oSeen.Add("moved " + oState.X + "," + oState.Y + " " + baButtons[0]); return false; });
                 oInput.RegisterDelegate_MouseDown(delegate(Microsoft.DirectX.Vector2 vPos, long nButton) { oSeen.Add("mouse down " + nButton); return false; });
+                oInput.RegisterDelegate_MouseUp(delegate(Microsoft.DirectX.Vector2 vPos, long nButton) { oSeen.Add("mouse up " + nButton); return false; });
                 oInput.Initialize(oForm);
 
                 // Before the window is active the devices are not acquired, so nothing comes through.
@@ -51,15 +52,25 @@ namespace StellarLanes.Tests
                 oForm.RaiseKeyUp(Keys.A);
                 Assert.True(oSeen.TryTake(out sSeen, 2000));
                 Assert.Equal("up A False", sSeen);
+                // The main keyboard's = / + key is DirectInput's Equals.
+                oForm.RaiseKeyDown(Keys.Oemplus);
+                Assert.True(oSeen.TryTake(out sSeen, 2000));
+                Assert.Equal("down Equals False", sSeen);
 
                 // The first move only sets where the mouse is; the second moves it by 5,2.
                 oForm.RaiseMouseMove(10, 10);
                 oForm.RaiseMouseMove(15, 12);
                 Assert.True(oSeen.TryTake(out sSeen, 2000));
-                Assert.Equal("moved 5,2", sSeen);
+                Assert.Equal("moved 5,2 False", sSeen);
                 oForm.RaiseMouseDown(15, 12);
                 Assert.True(oSeen.TryTake(out sSeen, 2000));
                 Assert.Equal("mouse down 0", sSeen);
+
+                // A drag: moved with the button held, it stays held and no mouse up comes.
+                oForm.RaiseMouseMove(18, 12, MouseButtons.Left);
+                Assert.True(oSeen.TryTake(out sSeen, 2000));
+                Assert.Equal("moved 3,0 True", sSeen);
+                Assert.False(oSeen.TryTake(out sSeen, 300));
 
                 oInput.Dispose();
             }

@@ -130,12 +130,15 @@ namespace BribeBex.StellarLanes.SharedDLL
 		CharSheet
 	}
 
+	/// <summary>
+	/// Editor pages in the order of their tabs (Session turns a tab index into its page); Unassigned is no tab.
+	/// </summary>
 	public enum enumEditorObject
 	{
-		Unassigned = 0,
-		Chassis,
+		Chassis = 0,
 		Modules,
-		Skins
+		Skins,
+		Unassigned
 	}
 	#endregion
 

@@ -304,9 +304,12 @@ namespace Microsoft.DirectX.DirectInput
 
         #region ====================== Window events
 
+        /// <summary>
+        /// A move reports the buttons that are down, so a held button stays held.
+        /// </summary>
         private void Window_MouseMove(object sender, MouseEventArgs e)
         {
-            FeedMouse(e, false);
+            FeedMouse(e, true);
         }
 
         private void Window_MouseDown(object sender, MouseEventArgs e)
@@ -414,6 +417,7 @@ namespace Microsoft.DirectX.DirectInput
                     oMap[Keys.Oemcomma] = Key.Comma;
                     oMap[Keys.OemPeriod] = Key.Period;
                     oMap[Keys.OemMinus] = Key.Minus;
+                    oMap[Keys.Oemplus] = Key.Equals;
                     oMap[Keys.OemQuestion] = Key.Slash;
                     oMap[Keys.OemSemicolon] = Key.SemiColon;
                     oMap[Keys.OemQuotes] = Key.Apostrophe;
