@@ -90,20 +90,7 @@ namespace StellarLanes.Tests
         public void StarterShipsAreBuiltFromTheShippedTablesWithEveryModulePlaceableAndPictured()
         {
             bool[] baSeen = new bool[2];
-            DSGobFile oGob = ShippedGob;
-
-            Globals.Inst().IAmTheServer = true;
-            if (Globals.Inst().GameEngine == null)
-            {
-                Globals.Inst().GameEngine = new DSGameEngine(null);
-                Globals.Inst().GameEngine.DirectPlay = new DSNetworkBuffered();
-            }
-            if (Globals.Inst().PrimaryKey == null)
-            {
-                Globals.Inst().PrimaryKey = new DSNetPrimaryKeyGenerator(1);
-            }
-            // A server session spawns its zones with Shagots and Vux built on generic modules 0 and 1.
-            Session oSession = new Session();
+            Session oSession = StarterShipSession();
 
             // The basic fighter has 5 chassis and the advanced one 6; each is picked at random.
             for (int n = 0; n < 60 && !(baSeen[0] && baSeen[1]); n++)
@@ -126,6 +113,51 @@ namespace StellarLanes.Tests
                 }
             }
             Assert.Equal(new[] { true, true }, baSeen);
+        }
+
+        [Fact]
+        public void EachStarterShipHasEnergyAndFliesWithUpHeld()
+        {
+            bool[] baSeen = new bool[2];
+            Session oSession = StarterShipSession();
+
+            for (int n = 0; n < 60 && !(baSeen[0] && baSeen[1]); n++)
+            {
+                ComplexEntity oShip = oSession.GetStarterShip();
+                Microsoft.DirectX.Vector2 vStart = oShip.Pos;
+
+                baSeen[oShip.Chasses.Count - 5] = true;
+                oSession.Zones.Values[0].AddEntity(oSession, oShip, false);
+                oShip.KeyProcess(oSession, Microsoft.DirectX.DirectInput.Key.UpArrow, true);
+                for (int nFrame = 0; nFrame < 30; nFrame++)
+                {
+                    oShip.Advance(oSession, 1d / 30d);
+                }
+                Assert.True(oShip.GetPropertyTotal(enumEntProperties.Energy_MaxStorage) > 0, oShip.Chasses.Count + " chassis");
+                Assert.True(oShip.GetPropertyTotal(enumEntProperties.Energy_CurrentStorage) > 0, oShip.Chasses.Count + " chassis");
+                Assert.NotEqual(vStart, oShip.Pos);
+            }
+            Assert.Equal(new[] { true, true }, baSeen);
+        }
+
+        /// <summary>
+        /// A server session on the shipped gob: it spawns its zones with Shagots and Vux built on
+        /// generic modules 0 and 1.
+        /// </summary>
+        private static Session StarterShipSession()
+        {
+            Assert.NotNull(ShippedGob);
+            Globals.Inst().IAmTheServer = true;
+            if (Globals.Inst().GameEngine == null)
+            {
+                Globals.Inst().GameEngine = new DSGameEngine(null);
+                Globals.Inst().GameEngine.DirectPlay = new DSNetworkBuffered();
+            }
+            if (Globals.Inst().PrimaryKey == null)
+            {
+                Globals.Inst().PrimaryKey = new DSNetPrimaryKeyGenerator(1);
+            }
+            return new Session();
         }
     }
 }

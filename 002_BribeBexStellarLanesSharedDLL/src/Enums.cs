@@ -33,11 +33,14 @@ namespace BribeBex.StellarLanes.SharedDLL
 	#region Properties
 	/// <summary>
 	/// Properties an entity totals over its chassis and modules; LastItem is their count.
-	/// Special traits name these by value.
+	/// Special traits name these by value: the first three are the Special Traits table's rows 0, 1, 2.
 	/// </summary>
 	public enum enumEntProperties
 	{
-		Energy_Available = 0,
+		SpecialTraits_PowerTap = 0,
+		SpecialTraits_SelfRepair,
+		SpecialTraits_Wpn_RechargeRate_Prcnt,
+		Energy_Available,
 		Energy_CurrentStorage,
 		Energy_MaxStorage,
 		Energy_Produced,
@@ -49,9 +52,6 @@ namespace BribeBex.StellarLanes.SharedDLL
 		Movement_LinearThrust_Max,
 		Shield_Current,
 		Shield_Max,
-		SpecialTraits_PowerTap,
-		SpecialTraits_SelfRepair,
-		SpecialTraits_Wpn_RechargeRate_Prcnt,
 		Structure_Current,
 		Structure_FixedDamageRedux,
 		Structure_Mass,
