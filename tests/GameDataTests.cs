@@ -89,14 +89,8 @@ namespace StellarLanes.Tests
         [Fact]
         public void StarterShipsAreBuiltFromTheShippedTablesWithEveryModulePlaceableAndPictured()
         {
-            bool[] baSeen = new bool[2];
-            Session oSession = StarterShipSession();
-
-            // The basic fighter has 5 chassis and the advanced one 6; each is picked at random.
-            for (int n = 0; n < 60 && !(baSeen[0] && baSeen[1]); n++)
+            EachStarterShip((oSession, oShip) =>
             {
-                ComplexEntity oShip = oSession.GetStarterShip();
-                baSeen[oShip.Chasses.Count - 5] = true;
                 foreach (Chassis oChassis in oShip.Chasses.Values)
                 {
                     Assert.True(DSResourceManager.GetGlobalInstance().IsTextureLoaded(oChassis.Texture), oChassis.Texture);
@@ -111,22 +105,16 @@ namespace StellarLanes.Tests
                         oChassis.AddModule(oModule);
                     }
                 }
-            }
-            Assert.Equal(new[] { true, true }, baSeen);
+            });
         }
 
         [Fact]
         public void EachStarterShipHasEnergyAndFliesWithUpHeld()
         {
-            bool[] baSeen = new bool[2];
-            Session oSession = StarterShipSession();
-
-            for (int n = 0; n < 60 && !(baSeen[0] && baSeen[1]); n++)
+            EachStarterShip((oSession, oShip) =>
             {
-                ComplexEntity oShip = oSession.GetStarterShip();
                 Microsoft.DirectX.Vector2 vStart = oShip.Pos;
 
-                baSeen[oShip.Chasses.Count - 5] = true;
                 oSession.Zones.Values[0].AddEntity(oSession, oShip, false);
                 oShip.KeyProcess(oSession, Microsoft.DirectX.DirectInput.Key.UpArrow, true);
                 for (int nFrame = 0; nFrame < 30; nFrame++)
@@ -136,16 +124,19 @@ namespace StellarLanes.Tests
                 Assert.True(oShip.GetPropertyTotal(enumEntProperties.Energy_MaxStorage) > 0, oShip.Chasses.Count + " chassis");
                 Assert.True(oShip.GetPropertyTotal(enumEntProperties.Energy_CurrentStorage) > 0, oShip.Chasses.Count + " chassis");
                 Assert.NotEqual(vStart, oShip.Pos);
-            }
-            Assert.Equal(new[] { true, true }, baSeen);
+            });
         }
 
         /// <summary>
-        /// A server session on the shipped gob: it spawns its zones with Shagots and Vux built on
-        /// generic modules 0 and 1.
+        /// Checks starter ships from a server session on the shipped gob (it spawns its zones with
+        /// Shagots and Vux built on generic modules 0 and 1) until both kinds have been checked:
+        /// the basic fighter has 5 chassis and the advanced one 6; each is picked at random.
         /// </summary>
-        private static Session StarterShipSession()
+        private static void EachStarterShip(Action<Session, ComplexEntity> oCheck)
         {
+            bool[] baSeen = new bool[2];
+            Session oSession;
+
             Assert.NotNull(ShippedGob);
             Globals.Inst().IAmTheServer = true;
             if (Globals.Inst().GameEngine == null)
@@ -157,7 +148,15 @@ namespace StellarLanes.Tests
             {
                 Globals.Inst().PrimaryKey = new DSNetPrimaryKeyGenerator(1);
             }
-            return new Session();
+            oSession = new Session();
+            for (int n = 0; n < 60 && !(baSeen[0] && baSeen[1]); n++)
+            {
+                ComplexEntity oShip = oSession.GetStarterShip();
+
+                baSeen[oShip.Chasses.Count - 5] = true;
+                oCheck(oSession, oShip);
+            }
+            Assert.Equal(new[] { true, true }, baSeen);
         }
     }
 }
