@@ -111,24 +111,35 @@ namespace StellarLanes.Tests
         }
 
         [Fact]
-        public void ConnectIsEnabledOnlyWhileTheIPBoxHoldsTextAndARefusedConnectEndsOnTheMainMenu()
+        public void TheMainMenuStaysOnScreenAfterIPCancelsConnectNeedsAnIPAndARefusedConnectEndsOnTheMainMenu()
         {
             System.Windows.Forms.Timer oAnswer = new System.Windows.Forms.Timer();
             bool bAnswered = false;
+            DSForm oMain = Form(MenuConstants.m_cMENU_MAIN);
             Profile oProfile = new Profile();
             oProfile.Name = "test" + Guid.NewGuid().ToString("N").Substring(0, 8);
             oProfile.SaveToFile(true);
             try
             {
-                Click(MenuConstants.m_cMENU_MAIN, "cmdJoinGame");
-                // Down the list to the profile, then Select.
-                DSListBox oList = (DSListBox)Form(MenuConstants.m_cMENU_SELPROFILE).GetControl("lstProfiles");
-                Click(MenuConstants.m_cMENU_SELPROFILE, "lstProfiles");
-                for (int i = 0; i < oList.NumberItems && !Listed(oProfile.Name, true); i++)
+                // Five times back to the main menu with the IP form's Cancel, then on to the IP form.
+                for (int nReturn = 0; ; nReturn++)
                 {
-                    Press(MenuConstants.m_cMENU_SELPROFILE, Key.Down);
+                    Click(MenuConstants.m_cMENU_MAIN, "cmdJoinGame");
+                    // Down the list to the profile, then Select.
+                    DSListBox oList = (DSListBox)Form(MenuConstants.m_cMENU_SELPROFILE).GetControl("lstProfiles");
+                    Click(MenuConstants.m_cMENU_SELPROFILE, "lstProfiles");
+                    for (int i = 0; i < oList.NumberItems && !Listed(oProfile.Name, true); i++)
+                    {
+                        Press(MenuConstants.m_cMENU_SELPROFILE, Key.Down);
+                    }
+                    Click(MenuConstants.m_cMENU_SELPROFILE, "cmdSelect");
+                    if (nReturn == 5)
+                    {
+                        break;
+                    }
+                    Click(MenuConstants.m_cMENU_ENTERIP, "cmdCancel");
+                    Assert.InRange(oMain.Bottom, 0, m_oClient.Value.DSGameEngine.ScreenHeight);
                 }
-                Click(MenuConstants.m_cMENU_SELPROFILE, "cmdSelect");
 
                 DSButton oConnect = (DSButton)Form(MenuConstants.m_cMENU_ENTERIP).GetControl("cmdConnect");
                 Assert.True(Form(MenuConstants.m_cMENU_ENTERIP).Visible);
@@ -166,7 +177,8 @@ namespace StellarLanes.Tests
                 oAnswer.Stop();
                 Assert.True(bAnswered);
                 Assert.False(Form(MenuConstants.m_cMENU_WAITTOCONNECT).Visible);
-                Assert.True(Form(MenuConstants.m_cMENU_MAIN).Visible);
+                Assert.True(oMain.Visible);
+                Assert.InRange(oMain.Bottom, 0, m_oClient.Value.DSGameEngine.ScreenHeight);
             }
             finally
             {

@@ -679,6 +679,7 @@ namespace BribeBex.StellarLanes.Client
 				{
 					oForm.Visible = true;
 					oForm.Top += (int)(m_oGameEngine.ScreenHeight * 0.1);
+					MakeSureWindowIsOnScreen(oForm);
 				}
 			}
 		}
