@@ -383,6 +383,7 @@ namespace IxtaLia
                     this.m_nPosition += this.m_nSmallChange;
                     // One small step down, clamped so the last page still ends at m_nEnd.
                     this.m_nPosition = DSMisc.Min(this.m_nEnd - this.m_nPageSize, this.m_nPosition);
+                    this.Cap();
                     this.UpdateThumbRectangle();
                 }
                 else if (this.m_oThumbRect.Contains((int)(vMousePosInControlSpace.X + this.Location.X), 
@@ -423,6 +424,7 @@ namespace IxtaLia
                     {
                         this.m_nPosition += this.m_nLargeChange;
                         this.m_nPosition = DSMisc.Min(this.m_nEnd - this.m_nPageSize, this.m_nPosition);
+                        this.Cap();
                     }
 
                 }
@@ -701,10 +703,10 @@ namespace IxtaLia
             m_nStart = Convert.ToInt32(saFields[3]);
             m_nEnd = Convert.ToInt32(saFields[4]);
 
-            // The small and large change values are read only when there are more than 13 fields.
+            // The small and large change values are read only when there are more than 6 fields.
             // Otherwise they keep their defaults, and the fields from index 5 onward are passed
             // back to the caller.
-            if (saFields.Length > 13)
+            if (saFields.Length > 6)
             {
                 m_nSmallChange = Convert.ToInt32(saFields[5]);
                 m_nLargeChange = Convert.ToInt32(saFields[6]);
@@ -930,6 +932,7 @@ namespace IxtaLia
                 {
                     this.m_nPosition += this.m_nSmallChange;
                     this.m_nPosition = DSMisc.Min(this.m_nEnd - this.m_nPageSize, this.m_nPosition);
+                    this.Cap();
                     this.UpdateThumbRectangle();
                 }
                 else if (this.m_oThumbRect.Contains((int)(vMousePosInControlSpace.X + this.Location.X),
@@ -969,6 +972,7 @@ namespace IxtaLia
                     {
                         this.m_nPosition += this.m_nLargeChange;
                         this.m_nPosition = DSMisc.Min(this.m_nEnd - this.m_nPageSize, this.m_nPosition);
+                        this.Cap();
                     }
 
                 }
