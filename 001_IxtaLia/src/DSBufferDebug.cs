@@ -29,7 +29,7 @@ namespace IxtaLia
 			}
 
 			// The last flush writes here: a finalizer run as the runtime shuts down can start no thread.
-			if(m_bDebugMode)
+			if(m_saMessages.Count > 0)
 			{
 				WriteToFileThread();
 			}
@@ -103,7 +103,7 @@ namespace IxtaLia
 			{
 				tTimeSinceLastFileWrite = DateTime.Now - m_dtLastWriteTime;
 
-				if(m_bDebugMode && m_oWriteThread == null && tTimeSinceLastFileWrite.TotalSeconds > 5)
+				if(m_saMessages.Count > 0 && m_oWriteThread == null && tTimeSinceLastFileWrite.TotalSeconds > 5)
 				{
 					if(m_sDebugPath.Length == 0)
 					{
