@@ -315,7 +315,7 @@ namespace IxtaLia
 
         public override void OnHotKey()
         {
-            this.m_bBoxIsChecked = false;
+            this.m_bBoxIsChecked = !this.m_bBoxIsChecked;
             RaiseChangedEvent(this, true);
         }
 
