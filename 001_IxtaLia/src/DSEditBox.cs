@@ -163,6 +163,11 @@ namespace IxtaLia
             
 			sData = base.DeSerialize(sRecord);
 
+			// Replaces the text holder before the text and selection start are restored below,
+			// keeping the control's size.
+			CreateRTFControl();
+			m_oTextData.Size = new Size((int)Size.X,(int)Size.Y);
+
 			string [] sParsedData = DSMisc.Split(sData,m_cSEP);
 
 			//sParsedData[0] == Text here
@@ -194,10 +199,6 @@ namespace IxtaLia
 				}
 			}
 
-			// Replaces the text holder, so the text and selection start just restored above are
-			// lost from this point on.
-			CreateRTFControl();
-            
 			return sResult;
 		}
 
