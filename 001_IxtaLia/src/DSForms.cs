@@ -405,7 +405,7 @@ namespace IxtaLia
 			// Walks from the top form down, so the first visible form that contains the point
 			// wins. A visible modal form that does not contain the point ends the search, so forms
 			// under a modal form cannot be hit and null is returned.
-			for(int i = m_nNextFreeIndex; i >= 0; i--) {
+			for(int i = m_nNextFreeIndex - 1; i >= 0; i--) {
 				oForm = m_oaFormsInZOrder[i];
 				if (oForm != null && oForm.Visible == true) {
 					if (oForm.ContainsPoint(new Point((int)vMouseClickInScrSpace.X, (int)vMouseClickInScrSpace.Y))) {
@@ -426,14 +426,15 @@ namespace IxtaLia
             nIndex = GetFormIndex(sFormName);
             if (nIndex != -1)
             {
-                // The form is first copied to the next free slot above every other form, and its
-                // old slot is nulled. ReShuffleZOrders then closes that gap, so the form ends up
+                // The form's old slot is first nulled and ReShuffleZOrders closes that gap. The
+                // form is then put in the next free slot above every other form, so it ends up
                 // at the highest used index. For example, with A, B and C in slots 0 to 2 and a
                 // next free index of 3, moving A gives slots B, C, A, and the next free index goes
                 // back to 3.
-                m_oaFormsInZOrder[m_nNextFreeIndex++] = m_oaFormsInZOrder[nIndex];
+                DSForm oMovingForm = m_oaFormsInZOrder[nIndex];
                 m_oaFormsInZOrder[nIndex] = null;
 				ReShuffleZOrders();
+                m_oaFormsInZOrder[m_nNextFreeIndex++] = oMovingForm;
             }
             else
             {
@@ -522,7 +523,7 @@ namespace IxtaLia
 				// of them covers it. The point is also refused as soon as a modal form is met
 				// above oForm, even when the point is outside that modal form.
 				for (int i = nFormIndex + 1; i < m_nNextFreeIndex; i++) {
-					if (m_oaFormsInZOrder[i] != null) {
+					if (m_oaFormsInZOrder[i] != null && m_oaFormsInZOrder[i].Visible == true) {
 						//See if the point is within this form's border.
 						if (vScreenPoint.X >= m_oaFormsInZOrder[i].Location.X) {
 							if (vScreenPoint.X <= m_oaFormsInZOrder[i].Location.X + m_oaFormsInZOrder[i].Size.X) {
@@ -620,7 +621,7 @@ namespace IxtaLia
 				this.m_oFormWithFocus = null;
 				// Forms are disposed from the top down. Focus and capture are cleared first, so
 				// nothing points at a disposed form.
-				for (int i = this.m_nNextFreeIndex; i >= 0; i--) {
+				for (int i = this.m_nNextFreeIndex - 1; i >= 0; i--) {
 					if (m_oaFormsInZOrder[i] != null) {
 						m_oaFormsInZOrder[i].Dispose();
 						m_oaFormsInZOrder[i] = null;
