@@ -404,7 +404,13 @@ namespace IxtaLia
             }
             else if(nCooperativeLevel == (int)Microsoft.DirectX.Direct3D.ResultCode.DeviceNotReset)
             {
+                for(int nI = 0; nI < m_oLoadedStateBlocks.Count; ++nI)
+                    ((Microsoft.DirectX.Direct3D.StateBlock)m_oLoadedStateBlocks.GetByIndex(nI)).Dispose();
+                m_oLoadedStateBlocks = new DSSortedList();
                 Direct3DDevice.Reset(new PresentParameters[] { Direct3DDevice.PresentationParameters });
+                DSResourceManager.GetGlobalInstance().OnRestore3DDeviceObjects();
+                RaiseDeviceRestoredEvent();
+                RaiseSetRenderStatesEvent();
             }
 
             m_oDebug.WriteToDebug(2, "...Starting Direct3DDevice.Present");
