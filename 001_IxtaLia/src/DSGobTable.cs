@@ -85,6 +85,7 @@ namespace IxtaLia
 		public void AddRow()
 		{
 			m_oDataTable.Rows.Add(m_oDataTable.NewRow());
+			CreateObjAryFromDataTable();
 		}
 		
 		public void AddColumn(string sColName)
@@ -128,9 +129,9 @@ namespace IxtaLia
 			if (nColIndex > m_oDataTable.Columns.Count || nColIndex < 0)
 				throw new Exception("Column <" + nColIndex.ToString() + "> does not exist.");
 
-			if (nRowIndex > m_oDataTable.Rows.Count)
+			if (nRowIndex >= m_oDataTable.Rows.Count)
 			{
-				while (nRowIndex > m_oDataTable.Rows.Count)
+				while (nRowIndex >= m_oDataTable.Rows.Count)
 				{
 					oDataRow = m_oDataTable.NewRow();
 					m_oDataTable.Rows.Add(oDataRow);
