@@ -379,7 +379,7 @@ namespace IxtaLia
                 else if (sLine.Length > 0 && sKeyValPair.Length >= 2)
                 {
                     // If this is a key that references a key value pair...
-                    if (sKeyValPair[1].Length > 0 && FormatKey(sKeyValPair[1]).Substring(0, 1) == "[" && sKeyValPair[1].Substring(sKeyValPair[1].Length - 1, 1) == "]")
+                    if (FormatKey(sKeyValPair[1]).Length > 0 && FormatKey(sKeyValPair[1]).Substring(0, 1) == "[" && sKeyValPair[1].Substring(sKeyValPair[1].Length - 1, 1) == "]")
                     {
                         // Before adding the key we need to check to see if it's an 
                         // empty cluster in the collection and if so, we
