@@ -341,8 +341,8 @@ using Microsoft.DirectX.DirectInput;
 				    // Go
 				    m_oMouseThreadData.Start();
 
-			        // When creation fails, a message box is shown and execution continues.
-			        // m_oMouseDevice is then still null for the calls that follow.
+			        // When creation fails, a message box is shown and InitMouse returns
+			        // without setting a cooperative level or notification.
 			        try
 			        {
 				        // This may throw an InputException
@@ -355,6 +355,7 @@ using Microsoft.DirectX.DirectInput;
 			        {
                         this.m_oDebug.WriteToDebug(3, "Failed to create device, 'Unable to create device.  App will now exit'");
                         MessageBox.Show("Unable to create device.  App will now exit.");
+                        return;
 			        } // End catch
 
 			        // Set Exclusive mode
@@ -432,7 +433,7 @@ using Microsoft.DirectX.DirectInput;
 			        catch (InputException)
 			        {
                         this.m_oDebug.WriteToDebug(3, "Failed to create device, 'Unable to create device.  App will now exit'");
-				        // Unlike the mouse path, a failed keyboard creation returns before any
+				        // As on the mouse path, a failed keyboard creation returns before any
 				        // cooperative level or notification is set.
 				        return;
 			        } // End catch
@@ -1136,9 +1137,8 @@ using Microsoft.DirectX.DirectInput;
                     {
                         oControl = Form.Parent;
 
-                        // Compares only the direct base type. A form class that derives from
-                        // another form subclass is therefore not matched here.
-                        while (oControl.GetType().BaseType.ToString() != "System.Windows.Forms.Form" &&
+                        // Stops at the first parent that is a Form of any derived type.
+                        while (!(oControl is System.Windows.Forms.Form) &&
                                oControl.GetType().BaseType != typeof(DSWinForm))
                         {
                             oControl = oControl.Parent;
@@ -1347,11 +1347,13 @@ using Microsoft.DirectX.DirectInput;
         // KEYBOARD KEY DOWN (OBJECT BASED DELEGATE CALLBACK)
 		public virtual void WinEventKeyboardKeyDown(object sender, EventArgs e)
 		{       
+            System.Windows.Forms.KeyEventArgs ke = (System.Windows.Forms.KeyEventArgs)(object)e;
+
             if (null != m_odDelegate_KeyboardKeyDown)
             {
                 bool[] baState = null;
                 this.GetKeyboardState(ref baState);
-		        m_odDelegate_KeyboardKeyDown(Key.A, baState);
+		        m_odDelegate_KeyboardKeyDown(DSMisc.ConvertSysKeyToDXKey(ke.KeyCode), baState);
             } // End if
 		} // End CLREventKeyboardKeyDown
 
