@@ -49,7 +49,7 @@ namespace IxtaLia
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return m_nHighNumber.GetHashCode() ^ (m_nLowNumber.GetHashCode() * 31);
         }
 
 
