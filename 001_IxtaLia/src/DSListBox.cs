@@ -445,7 +445,7 @@ namespace IxtaLia
 
 			if (this.Enabled && this.Visible)
 			{
-				int scrollLinesToMove = 1;
+				int scrollLinesToMove = nDirection < 0 ? -1 : 1;
 				
 				m_oScrollbarControl.Scroll(-scrollLinesToMove);
 			}
@@ -468,7 +468,7 @@ namespace IxtaLia
 					// Anything at or right of this edge counts as the scrollbar's area and falls
 					// through to the scrollbar handler.
 					if (vMousePosInControlSpace.X <
-						m_oScrollbarControl.Location.X - 
+						m_oScrollbarControl.Location.X - this.Location.X - 
 						m_oScrollbarControl.Size.X)
 					{
 						int nClicked = 0;
@@ -499,6 +499,7 @@ namespace IxtaLia
 						{
 							m_bIsDragging = true;
 							m_nSelectedIndex = nClicked;
+							m_nSelectedStarted = nClicked;
 
 							RaiseSelectionEvent(this, true);
 						}
@@ -651,10 +652,18 @@ namespace IxtaLia
 		{
 			m_oaItemList.RemoveAt(index);
 			m_oScrollbarControl.SetTrackRange(0, m_oaItemList.Count);
-			// Keeps the selection inside the list. Removing the last item leaves it at -1.
+			if (index < m_nSelectedIndex)
+			{
+				m_nSelectedIndex--;
+			}
+			// Keeps the selection and its start inside the list. Removing the last item leaves them at -1.
 			if (m_nSelectedIndex >= m_oaItemList.Count)
 			{
 				m_nSelectedIndex = m_oaItemList.Count - 1;
+			}
+			if (m_nSelectedStarted >= m_oaItemList.Count)
+			{
+				m_nSelectedStarted = m_oaItemList.Count - 1;
 			}
 
 			RaiseSelectionEvent(this, true);
