@@ -897,8 +897,8 @@ namespace IxtaLia
                     dC = DSMisc.Distance(vPt.X, vPt.Y, dX1, dY1);
                     dD = DSMisc.Distance(vPt.X, vPt.Y, dX2, dY2);
 
-                    if (dC > dD) { dDist = dD; }
-                    else { dDist = dC; }
+                    if (dC > dD) { dDist = dD; dC = dX2; dD = dY2; }
+                    else { dDist = dC; dC = dX1; dD = dY1; }
                 }
                 else
                 {
@@ -908,8 +908,7 @@ namespace IxtaLia
                     dDist = DSMisc.Distance(vPt.X, vPt.Y, dC, dD);
                 }
 
-                // On the endpoint path, dC and dD hold distances, not coordinates, so the impact
-                // point here is not an endpoint position.
+                // On both paths, dC and dD hold the X and Y of the nearest point on the segment.
                 vImpactPoint = new Vector3((float)dC, (float)dD, (float)0d);
             }
             return dDist;
@@ -964,8 +963,8 @@ namespace IxtaLia
                     dC = DSMisc.Distance(vPt.X, vPt.Y, dX1, dY1);
                     dD = DSMisc.Distance(vPt.X, vPt.Y, dX2, dY2);
 
-                    if (dC > dD) { dDist = dD; }
-                    else { dDist = dC; }
+                    if (dC > dD) { dDist = dD; dC = dX2; dD = dY2; }
+                    else { dDist = dC; dC = dX1; dD = dY1; }
                 }
                 else
                 {
@@ -974,7 +973,7 @@ namespace IxtaLia
                     dDist = DSMisc.Distance(vPt.X, vPt.Y, dC, dD);
                 }
 
-                // On the endpoint path, dC and dD hold distances, as in the 3D overload.
+                // dC and dD hold the nearest point's coordinates, as in the 3D overload.
                 vImpactPoint = new Vector2((float)dC, (float)dD);
             }
             return dDist;
