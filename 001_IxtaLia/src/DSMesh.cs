@@ -123,7 +123,7 @@ namespace IxtaLia
 				for(int i = 0; i < m_oMeshMaterials.Length; i++)
 				{
 					m_oDevice.Material = m_oMeshMaterials[i];
-					if(m_oMeshTextures != null) m_oDevice.SetTexture(0, m_oMeshTextures[i]);
+					m_oDevice.SetTexture(0, (m_oMeshTextures != null) ? m_oMeshTextures[i] : null);
 					m_oMesh.DrawSubset(i);
 				}
 			}
@@ -416,6 +416,7 @@ namespace IxtaLia
 				nStartPos = sMeshFileName.LastIndexOf("\\");
 				sPath = sMeshFileName.Substring(0, nStartPos + 1);
 				// Load the textures.
+				m_oMeshTextures = null;
 				if(m_oMeshTextures == null)
 				{
 					m_oMeshTextures = new Texture[mtrMaterials.Length];
@@ -440,8 +441,9 @@ namespace IxtaLia
 		/// <summary>Mesh, Resize.</summary>
 		public void Resize(double nResize)
 		{
-			// Vertices are read through the Vertex layout, which holds position, normal and one
-			// texture coordinate. Normals are scaled together with positions.
+			// Position-and-normal meshes are read through the MeshVertex layout, others through the
+			// Vertex layout, which holds position, normal and one texture coordinate. Only positions
+			// are scaled; normals keep unit length.
 			VertexBuffer vbVertexBuffer = m_oMesh.VertexBuffer;
 			DSMesh.Vertex[] pVertices = null;
 			DSMesh.Vertex v = new IxtaLia.DSMesh.Vertex();
@@ -451,13 +453,24 @@ namespace IxtaLia
 			int j;
 			try
 			{
+				if(m_oMesh.VertexFormat == MeshVertex.Format)
+				{
+					MeshVertex[] paMeshVertices = (MeshVertex[])vbVertexBuffer.Lock(
+						0, typeof(MeshVertex), LockFlags.None, m_oMesh.NumberVertices);
+					for(j = 0; j < paMeshVertices.Length; j++)
+					{
+						paMeshVertices[j].p.Multiply((float)nResize);
+					} // Next
+					vbVertexBuffer.Unlock();
+					return;
+				}
 				while(nNumOfVertices < (m_oMesh.NumberVertices))
 				{
 					pVertices = (DSMesh.Vertex[])vbVertexBuffer.Lock(
 						nBytes * nNumOfVertices, typeof(Vertex), LockFlags.None, nTotalVertices);
 					for(j = 0; j < pVertices.Length; j++)
 					{
-						pVertices[j].n.Multiply((float)nResize);
+						pVertices[j].n.Normalize();
 						pVertices[j].p.Multiply((float)nResize);
 					} // Next
 					vbVertexBuffer.Unlock();

@@ -942,11 +942,13 @@ namespace Microsoft.DirectX.Direct3D
     public class Mesh
     {
         private int m_nNumberVertices;
+        private VertexFormats m_nVertexFormat;
         private VertexBuffer m_oVertexBuffer;
 
         public Mesh(int numFaces, int numVertices, MeshFlags options, VertexFormats vertexFormat, Device device)
         {
             m_nNumberVertices = numVertices;
+            m_nVertexFormat = vertexFormat;
             m_oVertexBuffer = new VertexBuffer(null, numVertices, device, Usage.None, vertexFormat, Pool.Managed);
         }
 
@@ -975,6 +977,11 @@ namespace Microsoft.DirectX.Direct3D
         public int NumberVertices
         {
             get { return m_nNumberVertices; }
+        }
+
+        public VertexFormats VertexFormat
+        {
+            get { return m_nVertexFormat; }
         }
 
         public VertexBuffer VertexBuffer

@@ -121,6 +121,18 @@ namespace Microsoft.DirectX
         }
 
         /// <summary>
+        /// Scales this vector in place to unit length; a zero vector stays zero.
+        /// </summary>
+        public void Normalize()
+        {
+            float nLength = (float)Math.Sqrt(X * X + Y * Y + Z * Z);
+            if (nLength > 0)
+            {
+                Multiply(1f / nLength);
+            }
+        }
+
+        /// <summary>
         /// Transforms (x, y, z, 1) by the matrix (row vector times matrix) and projects the result back to w = 1.
         /// </summary>
         public static Vector3 TransformCoordinate(Vector3 vSource, Matrix oMatrix)
