@@ -375,7 +375,8 @@ namespace IxtaLia
 				oFileDialog.Multiselect = false;
 				oFileDialog.ShowReadOnly = false;
 
-				oFileDialog.ShowDialog();
+				if (oFileDialog.ShowDialog() != DialogResult.OK)
+					return "";
 
 				//	Create the file info object for the selected file.
 				fFile = new System.IO.FileInfo(oFileDialog.FileName);
@@ -408,6 +409,7 @@ namespace IxtaLia
 			brBinaryReader.Close(); 
 			MemoryStream msMemStream = new MemoryStream(); 
 			msMemStream.Write(nLoadedFile , 0, nLoadedFile.Length);
+			msMemStream.Position = 0;
 			return msMemStream;
 		}
 
@@ -1170,6 +1172,17 @@ namespace IxtaLia
             else if (nKeyPressed == Keys.LaunchMail) nRet = Key.Mail;
             else if (nKeyPressed == Keys.OemBackslash) nRet = Key.OEM102;
             else if (nKeyPressed == Keys.Alt) nRet = Key.LeftAlt;
+            else if (nKeyPressed == Keys.OemPeriod) nRet = Key.Period;
+            else if (nKeyPressed == Keys.Oemcomma) nRet = Key.Comma;
+            else if (nKeyPressed == Keys.OemMinus) nRet = Key.Minus;
+            else if (nKeyPressed == Keys.Oemplus) nRet = Key.Equals;
+            else if (nKeyPressed == Keys.OemQuestion) nRet = Key.Slash;
+            else if (nKeyPressed == Keys.OemSemicolon) nRet = Key.SemiColon;
+            else if (nKeyPressed == Keys.OemQuotes) nRet = Key.Apostrophe;
+            else if (nKeyPressed == Keys.OemOpenBrackets) nRet = Key.LeftBracket;
+            else if (nKeyPressed == Keys.OemCloseBrackets) nRet = Key.RightBracket;
+            else if (nKeyPressed == Keys.OemPipe) nRet = Key.BackSlash;
+            else if (nKeyPressed == Keys.Oemtilde) nRet = Key.Grave;
             else
                 MessageBox.Show("Unable to recognize key <" + nKeyPressed + ">.");
 
@@ -1983,7 +1996,14 @@ namespace IxtaLia
             byte[] Htmlpage;
             UTF8Encoding oUTF = new UTF8Encoding();
 
-            Htmlpage = oClient.DownloadData(sURL);
+            try
+            {
+                Htmlpage = oClient.DownloadData(sURL);
+            }
+            catch (WebException)
+            {
+                return "";
+            }
             sResponse = oUTF.GetString(Htmlpage);
 
             //parse the html peice up to grab the ip, we only need
@@ -2011,6 +2031,12 @@ namespace IxtaLia
             strHostName = Dns.GetHostName();
             IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
             IPAddress[] addr = ipEntry.AddressList;
+
+            foreach (IPAddress oAddr in addr)
+            {
+                if (oAddr.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                    return oAddr.ToString();
+            }
 
             if (addr.Length > 0)
                 return addr[0].ToString();
@@ -2060,7 +2086,7 @@ namespace IxtaLia
 		    object[] oNewArray = null;
 		    oNewArray = new object[nNewLength];
 
-			for(long nCount = 0; nCount < oaCurArray.GetLength(0); nCount++)
+			for(long nCount = 0; nCount < oaCurArray.GetLength(0) && nCount < nNewLength; nCount++)
 			{
 				oNewArray[nCount] = oaCurArray[nCount];
 
@@ -2079,9 +2105,9 @@ namespace IxtaLia
 		{
 			object[,] oNewArray = null;
 			oNewArray = new object[nNewWidth, nNewHeight];
-			for(long nCountW = 0; nCountW < oaCurArray.GetLength(0); nCountW++)
+			for(long nCountW = 0; nCountW < oaCurArray.GetLength(0) && nCountW < nNewWidth; nCountW++)
 			{
-				for(long nCountH = 0; nCountH < oaCurArray.GetLength(1); nCountH++)
+				for(long nCountH = 0; nCountH < oaCurArray.GetLength(1) && nCountH < nNewHeight; nCountH++)
 				{
 					oNewArray[nCountW, nCountH] = oaCurArray[nCountW, nCountH];
 				}
