@@ -162,6 +162,9 @@ namespace IxtaLia
 			}
 			if (m_oProtocolType == ProtocolType.Tcp)
 			{
+				m_oPeerObject.FindHostResponse -= new FindHostResponseEventHandler(FindHostResponseMessageTCPIP);
+				m_oPeerObject.ConnectComplete -= new ConnectCompleteEventHandler(ConnectResult);
+				m_oPeerObject.AsyncOperationComplete -= new AsyncOperationCompleteEventHandler(GameSearchCompletedTCPIP);
 				m_oPeerObject.FindHostResponse += new FindHostResponseEventHandler(FindHostResponseMessageTCPIP);
 				m_oPeerObject.ConnectComplete += new ConnectCompleteEventHandler(ConnectResult);
 				m_oPeerObject.AsyncOperationComplete += new AsyncOperationCompleteEventHandler(GameSearchCompletedTCPIP);
@@ -1366,6 +1369,14 @@ namespace IxtaLia
 							if (oTargetPlayer == null)
 							{
 								m_oDebug.WriteToDebug(3L, "The target player(2) is SocketID " + oPacket.SocketIDToSendTo.ToString());
+								if (m_bIAmTheHost)
+								{
+									lock (m_oUDPUnACKedGuarenteedPackets)
+									{
+										m_oUDPUnACKedGuarenteedPackets.Remove(oPacket.MessageID);
+									}
+									return;
+								}
 							}
 							else
 							{
