@@ -220,6 +220,7 @@ namespace IxtaLia {
 						// This is the time gap between births, used to spread new particles along
 						// the emitter's path within the step.
 						fNumTimesPerTickToEmit = nAdvanceTimeStep / (float)nNumParticlesToEmitPerTick;
+						fIncreaseBy = 0.0;
 
 						// Particles stop being created at whichever comes first: the in-memory
 						// limit, the target count, or the lifetime emission cap, where 0 means no
