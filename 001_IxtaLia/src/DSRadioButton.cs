@@ -27,6 +27,8 @@ namespace IxtaLia
 
         public void SetChecked(Boolean ischecked, Boolean clear)
         {
+            if (clear)
+                ClearRadioButtonGroup(m_nButtonGroupIndex);
             m_bBoxIsChecked = ischecked;
             // Passes false, so buttons changed here raise no Click or Changed, including those
             // unchecked when a group is cleared.
@@ -35,6 +37,7 @@ namespace IxtaLia
 
         public override void OnHotKey()
         {
+            ClearRadioButtonGroup(m_nButtonGroupIndex);
             m_bBoxIsChecked = true;
             RaiseChangedEvent(this, true);
         }
