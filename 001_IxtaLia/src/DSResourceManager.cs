@@ -492,6 +492,7 @@ namespace IxtaLia
 						}
 						else
 						{
+							oCurrent.oStream.Seek( 0, SeekOrigin.Begin );
 							oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oCurrent.oStream);
 						}
 					}
@@ -525,7 +526,7 @@ namespace IxtaLia
 					}
 					else
 					{
-						oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oTempStream, (int)oTempStream.Length, (int)oCurrent.UnModifiedSize.X, (int)oCurrent.UnModifiedSize.Y, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, Color.Black.ToArgb() );
+						oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oTempStream, (int)oTempStream.Length, (int)oCurrent.UnModifiedSize.X, (int)oCurrent.UnModifiedSize.Y, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, oCurrent.oAlphaColor.ToArgb() );
 					}
 				}
 				// Level 0 holds the full surface, and its size becomes the base for all picking
