@@ -394,9 +394,13 @@ namespace IxtaLia
 			DSSortedList oHostList = null;
 			long nHookinCount = 0;
 
+			lock( m_oINIFile )
+			{
 			if( !m_bSavingINI )
 			{
 				m_bSavingINI = true;
+				try
+				{
 
 				// remove Hookin points before saving
 				m_oINIFile.RemoveKey( m_cINI_HOSTS );
@@ -439,7 +443,12 @@ namespace IxtaLia
 
 				// save to the file
 				m_oINIFile.SaveINIFile();
-				m_bSavingINI = false;
+				}
+				finally
+				{
+					m_bSavingINI = false;
+				}
+			}
 			}
 		}
 
