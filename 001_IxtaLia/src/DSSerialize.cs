@@ -118,7 +118,7 @@ namespace IxtaLia
 		/// <returns>The serialized string</returns>
 		public byte[] SerializeToByteArray()
 		{
-			return SerializeToByteArray(0);
+			return SerializeToByteArray(m_nVersion);
 		}
 
 		/// <summary>
@@ -321,7 +321,7 @@ namespace IxtaLia
 				{
 					oList = ((DSSerialize)oVariable).GetValuesAsArrayList();
 
-					if (m_nVersion > 0)
+					if (((DSSerialize)oVariable).m_nVersion > 0)
 					{
 
 						// Store the flag that this sub-serialization has its own version number
@@ -331,9 +331,9 @@ namespace IxtaLia
 						
 					
 						// Store the version number (static 6 bit allocation)
-						if (m_nVersion > Math.Pow(2,6))
+						if (((DSSerialize)oVariable).m_nVersion > Math.Pow(2,6))
 						{
-							throw new Exception(	"You are trying to save the version number " + m_nVersion.ToString() + 
+							throw new Exception(	"You are trying to save the version number " + ((DSSerialize)oVariable).m_nVersion.ToString() + 
 								", however only " + m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS.ToString() + 
 								" bits have been allocated for this field so " + 
 								Math.Pow(2,6).ToString() + " is the biggest number you can use.");
@@ -343,7 +343,7 @@ namespace IxtaLia
 							DSBitArray.ConvertIntToBitArray(	oSerializedValues, 
 								nPos,
 								6, 
-								m_nVersion );
+								((DSSerialize)oVariable).m_nVersion );
 							nPos += 6;
 						}
 					}
@@ -390,7 +390,7 @@ namespace IxtaLia
 				}
 				
 				nDecFull = nWholeFull - nVariable;
-				nDecNbr = (long)(Math.Abs(nDecFull) * Math.Pow(10,m_cDOUBLE_DECPRECISION_NUMOFPLACES));
+				nDecNbr = (long)Math.Round(Math.Abs(nDecFull) * Math.Pow(10,m_cDOUBLE_DECPRECISION_NUMOFPLACES));
 
 				oSerializedValues.Set(nPos, (nWholeFull < 0));
 				nPos += 1;
@@ -723,6 +723,7 @@ namespace IxtaLia
 			StringData		oStr = null;
 			ArrayList		oArr = null;
 			DSSerialize userSerializedObj = null;
+			int			nSubVersion = 0;
 
 
 			nVariable = DSBitArray.ConvertBitArrayToInt(oSerializedValues, nPos, m_cTYPESTORAGE_NUMBITS);
@@ -759,7 +760,7 @@ namespace IxtaLia
 
 						// Update the internal version for this serilation subset to the user-defined
 						// version that it was serialized at
-						m_nVersion = (int)DSBitArray.ConvertBitArrayToInt(oSerializedValues, nPos, 6);
+						nSubVersion = (int)DSBitArray.ConvertBitArrayToInt(oSerializedValues, nPos, 6);
 						nPos += 6;
 						
 					}
@@ -770,7 +771,7 @@ namespace IxtaLia
 				nNbrItemsFound = DSBitArray.ConvertBitArrayToInt(oSerializedValues, nPos, m_cHEADER_NUMELEMENTS_SIZESTORAGE_NUMOFBITS);
 				nPos += (int)m_cHEADER_NUMELEMENTS_SIZESTORAGE_NUMOFBITS;
 				oArr = new ArrayList();
-				userSerializedObj = new DSSerialize();
+				userSerializedObj = new DSSerialize(nSubVersion);
 
 				
 				for (int i = 0; i < nNbrItemsFound; i++)
