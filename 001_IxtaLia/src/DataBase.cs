@@ -349,6 +349,11 @@ namespace IxtaLia
             {
                 throw new Exception("IxtaLia.DB.OpenDataSet Failed.", oException);
             }
+            finally
+            {
+                if (m_oCon != null)
+                    m_oCon.Close();
+            }
 
             return oData;
         }
@@ -407,6 +412,11 @@ namespace IxtaLia
             catch (Exception oException)
             {
                 throw new Exception("IxtaLia.DB.Execute Failed.", oException);
+            }
+            finally
+            {
+                if (m_oCon != null)
+                    m_oCon.Close();
             }
 
             return nRecordsAffected;
