@@ -57,7 +57,7 @@ namespace IxtaLia
 				else
 				{
 					m_bUpdateDone = true;
-					throw new Exception("IDBuoyUpdateThread Failed.", e);
+					return;
 				}
 			}
 			
