@@ -203,6 +203,11 @@ namespace BribeBex.StellarLanes.SharedDLL
 				// so we don't thrust backwards
 				this.m_bThrusting = (nAngDiff < (Math.PI / 4));
 			}
+			else
+			{
+				this.m_nTurning = 0.0;
+				this.m_bThrusting = false;
+			}
 
 			return oNewLoc;
 		}
