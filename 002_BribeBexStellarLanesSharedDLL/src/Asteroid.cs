@@ -164,6 +164,8 @@ namespace BribeBex.StellarLanes.SharedDLL
 						oAsteroid.Pos = this.Pos;
 						oAsteroid.Location.ZoneID = this.Location.ZoneID;
 						oAsteroid.EXPValue = (long)(oAsteroid.Size.X * oAsteroid.Size.Y / 200.0);
+						oAsteroid.EXPValue = DSMisc.Max(1, oAsteroid.EXPValue);
+						oAsteroid.EXPValue = DSMisc.Min(50, oAsteroid.EXPValue);
 
 						// Leftover damage passes from piece to piece; pieces it destroys are never
 						// added to the zone.
