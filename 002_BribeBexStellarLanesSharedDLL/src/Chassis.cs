@@ -560,7 +560,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 			
 			try
 			{
-				for (int i = 0; i < m_oModules.Count; i++)
+				for (int i = m_oModules.Count - 1; i >= 0; i--)
 				{
 					oModule = (Module) m_oModules.GetByIndex(i);
 
