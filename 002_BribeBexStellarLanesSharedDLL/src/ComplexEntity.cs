@@ -281,10 +281,10 @@ namespace BribeBex.StellarLanes.SharedDLL
 					for(int j = 0; j > (-oModule.MGridHeight); j--)
 					{
 						nModuleMGridAttribute = (int)oModule.MGridTypeNeeded(i, j);
-						// A cell is tested when the module does not use it or when it needs a
-						// particular slot type; a used cell whose required type is enumNothing is
+						// A cell is tested when the module uses it or when it needs a
+						// particular slot type; an unused cell whose required type is enumNothing is
 						// skipped.
-						if (!oModule.MGridIsInUse(i, j) || nModuleMGridAttribute != (int)enumMGridModuleTypeAllowed.enumNothing)
+						if (oModule.MGridIsInUse(i, j) || nModuleMGridAttribute != (int)enumMGridModuleTypeAllowed.enumNothing)
 						{
 							bHadMatch = false;
 							bRelaxTest = false;
@@ -919,10 +919,12 @@ namespace BribeBex.StellarLanes.SharedDLL
 			//If still need, then take from chassis
 			if (nAmountToTake > 0)
 			{
-				for(int i = 0; i < m_oChasses.Count; i++)
+				for(int i = 0; i < m_oChasses.Count && nAmountToTake > 0; i++)
 				{
 					oChassis = (Chassis)m_oChasses.GetByIndex(i);
-					nAmountTaken += oChassis.TakeEnergy(nAmountToTake);
+					double nChassisTaken = oChassis.TakeEnergy(nAmountToTake);
+					nAmountTaken += nChassisTaken;
+					nAmountToTake -= nChassisTaken;
 				}
 			}
 
