@@ -186,9 +186,9 @@ namespace BribeBex.StellarLanes.SharedDLL
 					if (ServerLocation != null)
 					{
 						ServerLocation.AngularMomentum = nAngularThrust;
-						// The server copy is pushed along ServerLocation.Angle itself, without the
+						// The server copy is pushed along ServerLocation.Angle with the same
 						// PI/2 offset used for the local location.
-						ServerLocation.Vel = new Vector2((float)(ServerLocation.Vel.X - Math.Cos(ServerLocation.Angle) * nLinearThrust), (float)(ServerLocation.Vel.Y - Math.Sin(ServerLocation.Angle) * nLinearThrust));
+						ServerLocation.Vel = new Vector2((float)(ServerLocation.Vel.X - Math.Cos(ServerLocation.Angle + (Math.PI / 2)) * nLinearThrust), (float)(ServerLocation.Vel.Y - Math.Sin(ServerLocation.Angle + (Math.PI / 2)) * nLinearThrust));
 					}
 
 
