@@ -179,7 +179,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 		//---------------------------------------------------
 		public override enumModuleType ModuleType
 		{
-			get { return(enumModuleType.HUD); }
+			get { return(enumModuleType.ShieldGen); }
 		}
 		#endregion
 		#region De/Serialization
