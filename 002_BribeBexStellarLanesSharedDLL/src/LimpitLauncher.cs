@@ -59,7 +59,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 			}
 			else if (base.ItemLevel == enumItemLevel.Expert)
 			{
-				this.m_nRechargeTime      = (DSMisc.GetRnd() * 0.4 - 0.2 + 0.1);
+				this.m_nRechargeTime      = Math.Max(0.0, (DSMisc.GetRnd() * 0.4 - 0.2 + 0.1));
 				this.m_nECostPerShot      = (DSMisc.GetRnd() * 50.0 - 25.0 + 120.0);
 			}
 		}
