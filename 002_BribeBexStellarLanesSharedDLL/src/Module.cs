@@ -146,7 +146,7 @@ namespace BribeBex.StellarLanes.SharedDLL
                 if ((m_sTexture_Editor.Length > 0 && (oRenderSettings.EditorDisplay == enumEditorObject.Modules || oRenderSettings.EditorDisplay == enumEditorObject.Unassigned)) ||
                     (m_sTexture_Space.Length > 0 && oRenderSettings.EditorDisplay == enumEditorObject.Skins))
                 {
-                    Globals.Inst().GameEngine.RenderTexture2D(m_sTexture_Editor, Rectangle.Empty, oAreaToDrawAt, Vector2.Empty, 0, oRenderSettings.PercentTransparent, false, oRenderSettings.BaseDrawColor.ToArgb());
+                    Globals.Inst().GameEngine.RenderTexture2D((oRenderSettings.EditorDisplay == enumEditorObject.Skins ? m_sTexture_Space : m_sTexture_Editor), Rectangle.Empty, oAreaToDrawAt, Vector2.Empty, 0, oRenderSettings.PercentTransparent, false, oRenderSettings.BaseDrawColor.ToArgb());
                 }
             }
         }
