@@ -167,6 +167,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 				// Energy and the shot timer are checked on every peer, but the projectile is
 				// spawned only by the owning socket, and AddEntity is passed true.
 				base.ParentEntity.TakeEnergy(m_cENERGYTOFIRE);
+				this.m_nTimeSinceLastShot = 0;
 				if (Globals.Inst().GameEngine.DirectPlay.Me.SocketID == this.ParentEntity.OwnerSocketID)
 				{
 					vSrcPt                 = GetRotatedCenterWorldPt();
