@@ -48,8 +48,14 @@ namespace BribeBex.StellarLanes.SharedDLL
 			// is released and clears m_oSavingThread itself when it ends.
 			lock(this)
 			{
-				// Any request made while a save is still running is dropped, not queued, so
-				// changes made in that time wait for the next call.
+				// A waiting request first lets a running background save finish. Any other request
+				// made while a save is still running is dropped, not queued, so changes made in
+				// that time wait for the next call.
+				System.Threading.Thread oRunningThread = m_oSavingThread;
+				if(bWaitTillSaveFinished && oRunningThread != null)
+				{
+					oRunningThread.Join();
+				}
 				if(m_oSavingThread == null)
 				{
 					if(bWaitTillSaveFinished)
