@@ -484,6 +484,11 @@ namespace BribeBex.StellarLanes.SharedDLL
 					this.IsDead = true;
 					oSession.RemoveEntity(this);
 				}
+				else if (m_bExploding && GetExplosionFrame() > 9)
+				{
+					this.IsDead = true;
+					oSession.RemoveEntity(this);
+				}
 				base.Advance (oSession,nElapsedTime);
 			}
 			catch (System.Exception oE)
