@@ -785,7 +785,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 						// Only skins with an ID and whose stacked row falls on the current page
 						// are drawn. Each distinct skin ID takes one row, and duplicates only add
 						// to its count.
-						if (oFoundSkin.DBSkinID > 0 && nSkinRow >= m_nSkinPage * nHilightGridY && nSkinRow < (m_nSkinPage + 1) * nHilightGridY) {
+						if (oFoundSkin.DBSkinID > 0) {
 							oItems = (InventoryItems)oSkinCounts.GetByKey(oFoundSkin.DBSkinID.ToString());
 							if (oItems == null) {
 								oItems = new InventoryItems();
@@ -794,18 +794,20 @@ namespace BribeBex.StellarLanes.SharedDLL
 							}
 							oItems.m_nNumItems++;
 							if (oItems.m_nNumItems == 1) {
-								oTable = DSResourceManager.GetGlobalInstance().GetGobTable(GobConstants.m_cTABLE_SKINS);
-								sString = ((string)oTable.FindValue(GobConstants.m_cCLMN_SKINID, oFoundSkin.DBSkinID, GobConstants.m_cCLMN_SKINTEXTURENAME, true));
+								if (nSkinRow >= m_nSkinPage * nHilightGridY && nSkinRow < (m_nSkinPage + 1) * nHilightGridY) {
+									oTable = DSResourceManager.GetGlobalInstance().GetGobTable(GobConstants.m_cTABLE_SKINS);
+									sString = ((string)oTable.FindValue(GobConstants.m_cCLMN_SKINID, oFoundSkin.DBSkinID, GobConstants.m_cCLMN_SKINTEXTURENAME, true));
 	
-								oGridRect = GetGridRectForUnassignedSkin(nSkinRow);
-								Globals.Inst().GameEngine.RenderTexture2D(sString, Rectangle.Empty, oGridRect, Vector2.Empty, 0, 0, false, Color.White.ToArgb());
+									oGridRect = GetGridRectForUnassignedSkin(nSkinRow);
+									Globals.Inst().GameEngine.RenderTexture2D(sString, Rectangle.Empty, oGridRect, Vector2.Empty, 0, 0, false, Color.White.ToArgb());
+								}
 								nSkinRow++;
 							}
 						}
 					}
 					for (int i = 0; i < oSkinCounts.Count; i++) {
 						oItems = (InventoryItems)oSkinCounts.GetByIndex(i);
-						if (oItems.m_nNumItems > 0) {
+						if (oItems.m_nNumItems > 0 && oItems.m_nYOffset >= m_nSkinPage * nHilightGridY && oItems.m_nYOffset < (m_nSkinPage + 1) * nHilightGridY) {
 							oHilightRect = GetGridRectForUnassignedSkin(oItems.m_nYOffset);
 							Globals.Inst().GameEngine.RenderText(oHilightRect.Right + 5, oHilightRect.Bottom - m_cEDITOR_GRID_WIDTH_CHASSIS, Color.White, "x" + oItems.m_nNumItems);
 						}
@@ -1374,13 +1376,14 @@ namespace BribeBex.StellarLanes.SharedDLL
 
 			// Remove all the entitys belonging to them - Search all zones
 			foreach (Zone oZone in Zones.Values) {
-				// Removing while indexing forward skips the entity that moves into slot i. Two
-				// consecutive entities owned by the leaving player can leave one behind.
+				// After a removal the index steps back so the entity that moves into slot i is
+				// not skipped.
 				for (int i = 0; i < oZone.Entitys.Count; i++)
 				{
 					oEntity = oZone.Entitys.Values[i];
 					if (oEntity.OwnerSocketID == oPlayerToRemove.SocketID) {
 						oZone.RemoveEntity(this, oEntity);
+						i--;
 					}
 				}
 			}
@@ -1941,7 +1944,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 							nSelectedGobID = DSMisc.GetRnd(0, oTraitsTable.RowCount - 1);
 							oNewTrait = new ItemSpecialTrait();
 							oNewTrait.SpecialTraitID = (int)nSelectedGobID;
-							oNewTrait.SpecialTraitEnum = (enumEntProperties)(int)oTraitsTable.GetData(GobConstants.m_cCLMN_SPECIALTRAITID, nSelectedGobID);
+							oNewTrait.SpecialTraitEnum = (enumEntProperties)(int)oTraitsTable.GetData(GobConstants.m_cCLMN_ENUMERATIONID, nSelectedGobID);
 							nValue = (double)oTraitsTable.GetData(GobConstants.m_cCLMN_MINVALUE, nSelectedGobID);
 							nValue2 = (double)oTraitsTable.GetData(GobConstants.m_cCLMN_MAXVALUE, nSelectedGobID);
 							oNewTrait.Value = DSMisc.GetRnd(nValue, nValue2);
