@@ -225,6 +225,7 @@ namespace BribeBex.StellarLanes.SharedDLL
             {
                 m_bLazerOn = true;
                 m_nTimeLazerTurnedOn = Globals.Inst().GameEngine.AppTime;
+                m_nTimeSinceLastShot = 0;
             }
             else
             {
