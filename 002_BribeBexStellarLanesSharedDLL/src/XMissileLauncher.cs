@@ -157,12 +157,13 @@ namespace BribeBex.StellarLanes.SharedDLL
         }
 
         /// <summary>
-        /// Cooldown depends only on damage. At full structure it is 4 seconds, at half structure 4
-        /// + 8 × 0.5 = 8 seconds, and at zero structure 12 seconds.
+        /// Cooldown is the rolled recharge time plus a damage penalty. With a 4 second recharge it
+        /// is 4 seconds at full structure, 4 + 8 × 0.5 = 8 seconds at half structure, and 12
+        /// seconds at zero structure.
         /// </summary>
         private double TimeBetweenShots()
         {
-            return 4.0 + (8.0 * (1.0 - this.StructurePoints / this.MaxStructurePoints));
+            return m_nRechargeTime + (8.0 * (1.0 - this.StructurePoints / this.MaxStructurePoints));
         }
 
         public override ArrayList GetHoverRenderText()
@@ -342,7 +343,7 @@ namespace BribeBex.StellarLanes.SharedDLL
             {
                 m_nMinDamage = DSMisc.GetRnd(150, 190);
                 m_nMaxDamage = m_nMinDamage + DSMisc.GetRnd(50, 80);
-                m_nRechargeTime = (DSMisc.GetRnd() * (0.4)) - 0.2 + 0.1;
+                m_nRechargeTime = Math.Max(0.0, (DSMisc.GetRnd() * (0.4)) - 0.2 + 0.1);
                 m_nECostPerShot = (DSMisc.GetRnd() * 50) - 25 + 120;
             }
         }
