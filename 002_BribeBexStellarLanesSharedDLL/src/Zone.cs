@@ -187,7 +187,6 @@ namespace BribeBex.StellarLanes.SharedDLL
 				else
 				{
 					oOldEntity = (Entity)m_oEntitys[oNewEntity.PKey];
-					oOldEntity.DeSerialize(oSession, (DSSerialize)oEntitys[nSerializedEntity+1]);
 				}
 
 				if ((oOldEntity != null))
