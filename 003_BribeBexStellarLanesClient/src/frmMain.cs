@@ -2210,7 +2210,10 @@ namespace BribeBex.StellarLanes.Client
 					{
 						NetMsg.Rcv_EntityMessage(oPacket, out sSenderEntityPKey, out nMessageID, out sMessage);
 						oEntity = this.m_oSession.GetEntity(sSenderEntityPKey);
-						oEntity.NetworkMessageReceived(m_oSession, nMessageID, sMessage);
+						if (oEntity != null)
+						{
+							oEntity.NetworkMessageReceived(m_oSession, nMessageID, sMessage);
+						}
 					}
 				}
 				else if (oPacket.MsgType == 12)

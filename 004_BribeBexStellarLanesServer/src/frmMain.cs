@@ -849,6 +849,9 @@ namespace BribeBex.StellarLanes.Server
                     //A player can only join a session for themselves
                     if (oSendingPlayer == null || nSocketID != oSendingPlayer.SocketID)
                         return;
+                    //A player can only join a session that exists
+                    if (m_oActiveSessions.ContainsKey(sSessionGUID) == false && m_oInActiveSessions.ContainsKey(sSessionGUID) == false)
+                        return;
                     oTargetPlayer = m_oGameEngine.DirectPlay.GetPlayer(nSocketID);
                     AddPlayerToSession(oTargetPlayer, sSessionGUID);
                     SendMsgOnToAllPlayersInLobby(oSendingPlayer, oPacket);
@@ -1070,8 +1073,11 @@ namespace BribeBex.StellarLanes.Server
                     {
                         SD.NetMsg.Rcv_EntityMessage(oPacket, out sEntityGUID, out nSocketID, out sMsgDetails);
                         oEntity = oSession.GetEntity(sEntityGUID);
-                        oEntity.NetworkMessageReceived(oSession, nSocketID, sMsgDetails);
-                        SendMsgOnToAllPlayersInSession(oSendingPlayer, oPacket, sSessionGUID);
+                        if (oEntity != null)
+                        {
+                            oEntity.NetworkMessageReceived(oSession, nSocketID, sMsgDetails);
+                            SendMsgOnToAllPlayersInSession(oSendingPlayer, oPacket, sSessionGUID);
+                        }
                     }//eo if oSession != null
                 }//eo if oPacket.MsgType == ENTITY_MESSAGE
 
