@@ -393,6 +393,20 @@ namespace BribeBex.StellarLanes.Server
 
             sSessionGUID = (string)lvwSessions.SelectedItems[0].Tag;
 
+            //Any player on that session gets removed from it.
+            for (nIndex = 0; nIndex < m_oGameEngine.DirectPlay.Players.Count; nIndex++)
+            {
+                if (nIndex > m_oGameEngine.DirectPlay.Players.Count)
+                    break;
+                oPlayer = (DSNetworkPlayer)m_oGameEngine.DirectPlay.Players.GetByIndex(nIndex);
+                if (oPlayer.IsMe == false)
+                {
+                    if (m_oPlayerSocketIDToSessionGUIDLookup.ContainsKey(oPlayer.SocketID) == true)
+                        if ((string)m_oPlayerSocketIDToSessionGUIDLookup.GetByKey(oPlayer.SocketID) == sSessionGUID)
+                            RemovePlayerFromSession(oPlayer);
+                } //eo if oPlayer.IsMe == false
+            } //eo for nIndex = 0...
+
             //Remove it from the referenced lists, because we're deleting it for real.
             lock (m_oActiveSessions)
                 if (m_oActiveSessions.ContainsKey(sSessionGUID) == true)
@@ -407,20 +421,6 @@ namespace BribeBex.StellarLanes.Server
                     oSession = (SD.Session)m_oInActiveSessions.GetByKey(sSessionGUID);
                     m_oInActiveSessions.Remove(sSessionGUID);
                 } //if m_oInActiveSessions.ContainsKey...
-
-            //Any player on that session gets removed from it.
-            for (nIndex = 0; nIndex < m_oGameEngine.DirectPlay.Players.Count; nIndex++)
-            {
-                if (nIndex > m_oGameEngine.DirectPlay.Players.Count)
-                    break;
-                oPlayer = (DSNetworkPlayer)m_oGameEngine.DirectPlay.Players.GetByIndex(nIndex);
-                if (oPlayer.IsMe == false)
-                {
-                    if (m_oPlayerSocketIDToSessionGUIDLookup.ContainsKey(oPlayer.SocketID) == true)
-                        if ((string)m_oPlayerSocketIDToSessionGUIDLookup.GetByKey(oPlayer.SocketID) == sSessionGUID)
-                            RemovePlayerFromSession(oPlayer);
-                } //eo if oPlayer.IsMe == false
-            } //eo for nIndex = 0...
 
             //Update GUI.
             UpdateGUISessionList();
@@ -661,6 +661,9 @@ namespace BribeBex.StellarLanes.Server
 
             RemovePlayerFromSession(oPlayerToAdd);
 
+            if (m_oActiveSessions.ContainsKey(sGUID) == false && m_oInActiveSessions.ContainsKey(sGUID) == false)
+                return;
+
             //Track the player/session relationship
             m_oPlayerSocketIDToSessionGUIDLookup.Add(oPlayerToAdd.SocketID, sGUID);
 
@@ -733,7 +736,11 @@ namespace BribeBex.StellarLanes.Server
             SD.Session oSession = null;
 
             lock (oSourceSessions)
+            {
                 oSession = (SD.Session)oSourceSessions.GetByKey(sGUID);
+                if (oSession != null)
+                    oSourceSessions.Remove(sGUID);
+            }
             if (oSession != null)
                 lock (oTargetSessions)
                 {
