@@ -1243,10 +1243,10 @@ namespace IxtaLia
 					if( this.Form.Parent != null )
 					{
 						oParentForm = this.Form.Parent;
-						// The parent chain is walked until a control derives directly from Form or
-						// DSWinForm. A chain without one reaches a null parent and the loop then
-						// throws.
-						while( oParentForm.GetType().BaseType.ToString() != "System.Windows.Forms.Form" && oParentForm.GetType().BaseType != typeof(IxtaLia.DSWinForm)  )
+						// The parent chain is walked until a control is a Form of any derived type
+						// or derives directly from DSWinForm. A chain without one reaches a null
+						// parent and the loop then throws.
+						while( !(oParentForm is System.Windows.Forms.Form) && oParentForm.GetType().BaseType != typeof(IxtaLia.DSWinForm)  )
 						{
 							oParentForm = oParentForm.Parent;
 						}
