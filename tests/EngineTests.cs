@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using IxtaLia;
 using Microsoft.DirectX;
+using Microsoft.DirectX.DirectInput;
 using Xunit;
 
 namespace StellarLanes.Tests
@@ -116,6 +117,37 @@ namespace StellarLanes.Tests
         {
             oForm.OnMouseDown(new Vector2(fX, fY), 0);
             oForm.OnMouseUp(new Vector2(fX, fY), 0);
+        }
+
+        [Fact]
+        public void ShortListsScrollBarStaysOnTheFirstRowAndRowsGoingKeepTheListsSelection()
+        {
+            DSForms oForms = new DSForms(null, null);
+            DSForm oForm = oForms.Add("frmLobby", new Vector2(40, 50), new Vector2(300, 200), false);
+            DSVertScrollBar oBar = new DSVertScrollBar(oForms, oForm);
+            oBar.Location = new Point(180, 10);
+            oBar.Size = new Vector2(20, 100);
+            oBar.PageSize = 10;
+            oBar.SetTrackRange(0, 2);
+            // The down arrow, then the track below the thumb.
+            oBar.OnMouseDown(new Vector2(10, 90), 0);
+            Assert.Equal(0, oBar.TrackPosition);
+            oBar.OnMouseDown(new Vector2(10, 50), 0);
+            Assert.Equal(0, oBar.TrackPosition);
+
+            // Players leave the lobby: the chosen row stays chosen, and a later click is taken.
+            DSListBox oList = oForm.AddControl_ListBox("lstUsers", new Point(10, 30), new Vector2(200, 100), ListBoxStyle.SingleSelection);
+            foreach (string sName in new[] { "Ann", "Bob", "Cy", "Dee", "Eve", "Fay" })
+                oList.AddItem(sName, null);
+            oList.OnKeyDown(Key.End, new bool[256]);
+            oList.OnKeyDown(Key.Up, new bool[256]);
+            oList.RemoveAt(0);
+            Assert.Equal("Eve", oList.GetSelectedItem().ItemText);
+            oList.RemoveAt(4);
+            oList.RemoveAt(3);
+            oList.OnMouseDown(new Vector2(20, 90), 0);
+            oList.OnMouseUp(new Vector2(20, 90), 0);
+            Assert.Equal("Dee", oList.GetSelectedItem().ItemText);
         }
 
         [Fact]

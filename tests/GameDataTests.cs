@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using BribeBex.StellarLanes.SharedDLL;
 using IxtaLia;
 using Xunit;
@@ -124,6 +125,52 @@ namespace StellarLanes.Tests
                 Assert.True(oShip.GetPropertyTotal(enumEntProperties.Energy_MaxStorage) > 0, oShip.Chasses.Count + " chassis");
                 Assert.True(oShip.GetPropertyTotal(enumEntProperties.Energy_CurrentStorage) > 0, oShip.Chasses.Count + " chassis");
                 Assert.NotEqual(vStart, oShip.Pos);
+            });
+        }
+
+        [Fact]
+        public void UnassigningAChassisGivesTheProfileEachOfItsModules()
+        {
+            Profile oProfile = Globals.Inst().Profile;
+
+            try
+            {
+                EachStarterShip((oSession, oShip) =>
+                {
+                    Chassis oChassis = oShip.Chasses.Values.Cast<Chassis>().OrderBy(o => o.Modules.Count).Last();
+                    int nModules = oChassis.Modules.Count;
+
+                    Globals.Inst().Profile = new Profile();
+                    oChassis.UnAssign();
+                    Assert.True(nModules > 1);
+                    Assert.Equal(new[] { 0, nModules }, new[] { oChassis.Modules.Count, Globals.Inst().Profile.UnassignedModules.Count });
+                });
+            }
+            finally
+            {
+                Globals.Inst().Profile = oProfile;
+            }
+        }
+
+        [Fact]
+        public void AnExplodingShotIsGoneAfterItsTenExplosionFrames()
+        {
+            EachStarterShip((oSession, oShip) =>
+            {
+                Zone oZone = oSession.Zones.Values[0];
+                Projectile oShot = new Projectile();
+
+                oZone.AddEntity(oSession, oShip, false);
+                oShot.OwnerSocketID = oShip.OwnerSocketID + 1;
+                oShot.ExplodingDamage = 50;
+                oShot.Pos = oShip.Pos;
+                oZone.AddEntity(oSession, oShot, false);
+                oShot.Collision(oSession, oShip, 1d / 30d, new RegionPoint(oShip.Pos));
+                for (int nFrame = 0; nFrame < 30 && oZone.Entitys.ContainsKey(oShot.PKey); nFrame++)
+                {
+                    oShot.Advance(oSession, 1d / 30d);
+                }
+                Assert.False(oZone.Entitys.ContainsKey(oShot.PKey));
             });
         }
 

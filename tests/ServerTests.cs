@@ -85,6 +85,52 @@ namespace StellarLanes.Tests
         }
 
         [Fact]
+        public void StopSessionWithAPlayerInItDeletesItWithNoErrorAndAJoinedSessionIsListedOnce()
+        {
+            System.Windows.Forms.Timer oAnswer = new System.Windows.Forms.Timer();
+            ListView oSessions = Control<ListView>("lvwSessions");
+            bool bErrorShown = false;
+            string sName, sGUID;
+
+            // The operator answers the session dialog with OK; any other box is an error, closed.
+            oAnswer.Interval = 200;
+            oAnswer.Tick += (o, e) =>
+            {
+                foreach (Form oForm in Application.OpenForms.Cast<Form>().Where(oOpen => oOpen != m_oServer).ToList())
+                {
+                    if (oForm is frmStartSession)
+                        oForm.AcceptButton.PerformClick();
+                    else
+                    {
+                        bErrorShown = true;
+                        oForm.Close();
+                    }
+                }
+            };
+            oAnswer.Start();
+            Control<Button>("cmdStartSession").PerformClick();
+            WaitFor(() => Got(m_oToPilot2, 4) != null);
+            SD.NetMsg.Rcv_AddSession(Got(m_oToPilot2, 4), out sName, out sGUID);
+            SD.NetMsg.Send_JoinSession(m_oPilot1, m_oPilot1.PlayerWhoIsHost, m_oPilot1.Me, sGUID);
+            WaitFor(() => Got(m_oToPilot1, 15) != null);
+            m_oToPilot2.Clear();
+            SD.NetMsg.Send_RequestingSessionList(m_oPilot2, m_oPilot2.PlayerWhoIsHost);
+            WaitFor(() => Got(m_oToPilot2, 4) != null);
+            DateTime dtListed = DateTime.Now;
+            WaitFor(() => (DateTime.Now - dtListed).TotalSeconds > 1d);
+            Assert.Single(m_oToPilot2.FindAll(o => o.MsgType == 4));
+
+            oSessions.Items[0].Selected = true;
+            Application.DoEvents();
+            Control<Button>("cmdStopSession").PerformClick();
+            WaitFor(() => Got(m_oToPilot2, 5) != null);
+            oAnswer.Stop();
+            Assert.False(bErrorShown);
+            Assert.NotNull(Got(m_oToPilot2, 5));
+            Assert.Empty(oSessions.Items);
+        }
+
+        [Fact]
         public void LobbyChatIsRelayedToTheOtherPlayersOnlyWhenItNamesItsSender()
         {
             long nSocketID;
