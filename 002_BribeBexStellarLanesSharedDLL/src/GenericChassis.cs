@@ -3,7 +3,7 @@ using System;
 using IxtaLia;
 
 using DirectX = Microsoft.DirectX;
-using Force = Microsoft.DirectX.Direct3D;
+using Direct3D = Microsoft.DirectX.Direct3D;
 using TypeUtils = IxtaLia.DSMisc.TypeUtils;
 
 
