@@ -723,14 +723,14 @@ using Microsoft.DirectX.DirectInput;
 				            			// event. A change from false to true raises MouseDown and
 				            			// a change from true to false raises MouseUp. Buttons that
 				            			// stay down raise nothing.
-				            			for (int cre = 0; cre < baNewButtonState.Length; cre++)
+				            			for (int nButton = 0; nButton < baNewButtonState.Length; nButton++)
 				            			{
 				            				// if mouse down
-				            				if (baNewButtonState[cre] == true && m_baLastMouseButtonState[cre] == false)
-				            					this.MouseDown(this.m_oMouseCursorLocation, cre);
+				            				if (baNewButtonState[nButton] == true && m_baLastMouseButtonState[nButton] == false)
+				            					this.MouseDown(this.m_oMouseCursorLocation, nButton);
 				            				// else if mouse up
-				            				else if (baNewButtonState[cre] == false && m_baLastMouseButtonState[cre] == true)
-				            					this.MouseUp(this.m_oMouseCursorLocation, cre);
+				            				else if (baNewButtonState[nButton] == false && m_baLastMouseButtonState[nButton] == true)
+				            					this.MouseUp(this.m_oMouseCursorLocation, nButton);
 				            			} // Next
 				            		} // End if
 
@@ -1355,7 +1355,7 @@ using Microsoft.DirectX.DirectInput;
                 this.GetKeyboardState(ref baState);
 		        m_odDelegate_KeyboardKeyDown(DSMisc.ConvertSysKeyToDXKey(ke.KeyCode), baState);
             } // End if
-		} // End CLREventKeyboardKeyDown
+		} // End WinEventKeyboardKeyDown
 
 
 
@@ -1371,7 +1371,7 @@ using Microsoft.DirectX.DirectInput;
                 Microsoft.DirectX.DirectInput.Key okey = DSMisc.ConvertSysKeyToDXKey(ke.KeyCode);
                 this.m_odDelegate_KeyboardKeyUp(okey, baState);
             } // End if
-		} // End CLREventKeyboardKeyUp
+		} // End WinEventKeyboardKeyUp
 
 
 

@@ -727,7 +727,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 		{
 			Region oAnswer = null;
 			Region oTemp = null;
-			Region oRNotHit = new Region();
+			Region oHit = new Region();
 			ArrayList oRegions = GetRegions();
 			
 			for (int i = 0; i < oRegions.Count; i++)
@@ -736,12 +736,12 @@ namespace BribeBex.StellarLanes.SharedDLL
 				oAnswer = oTemp.HitTest(oTestRegion);
 				if (!Region.IsEmpty(oAnswer))
 				{
-					oRNotHit = oAnswer;
+					oHit = oAnswer;
 					break;
 				}
 			}
 			
-			return oRNotHit;
+			return oHit;
 		}
 
 		/// <summary>

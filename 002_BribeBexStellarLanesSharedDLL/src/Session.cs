@@ -1831,14 +1831,14 @@ namespace BribeBex.StellarLanes.SharedDLL
 		{
 			Zone oZone = null;
 			ArrayList oaItems = null;
-			FloatingLoot oFloatingLOot = null;
+			FloatingLoot oFloatingLoot = null;
 			oZone = m_oZones[sZoneID];
 			oaItems = GenerateItem(nLootID);
 			foreach (Item oItem in oaItems) {
-				oFloatingLOot = new FloatingLoot();
-				oFloatingLOot.ItemToBeReceived = oItem;
-				oFloatingLOot.Pos = new Vector2(vPos.X, vPos.Y);
-				oZone.AddEntity(this, oFloatingLOot, true);
+				oFloatingLoot = new FloatingLoot();
+				oFloatingLoot.ItemToBeReceived = oItem;
+				oFloatingLoot.Pos = new Vector2(vPos.X, vPos.Y);
+				oZone.AddEntity(this, oFloatingLoot, true);
 			}
 		} // CreateFloatingLoot
 
@@ -1996,7 +1996,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 		public static void GetLevelInfo(long nExpValue, ref long nLevelID, ref long nNextLevelEXP, ref ArrayList oSpecialTraits)
 		{
 			bool bHasTrait = false;
-			long nID = 0, nStartingEXP = 0, nStoppingExp = 0, nFRAE_ID = 0;
+			long nID = 0, nStartingEXP = 0, nStoppingExp = 0, nEnumerationID = 0;
 			string oText = "";
 			string[] asDetails = null;
 			object oTemp = null;
@@ -2035,8 +2035,8 @@ namespace BribeBex.StellarLanes.SharedDLL
 					oNewTrait = new ItemSpecialTrait();
 					oNewTrait.SpecialTraitID = Convert.ToInt32(asDetails[j]);
 					oNewTrait.Value = Convert.ToDouble(asDetails[j + 1]);
-					nFRAE_ID = ((long)(int)oTraitsTable.FindValue(GobConstants.m_cCLMN_SPECIALTRAITID, oNewTrait.SpecialTraitID, GobConstants.m_cCLMN_ENUMERATIONID, true));
-					oNewTrait.SpecialTraitEnum = (enumEntProperties)(int)nFRAE_ID;
+					nEnumerationID = ((long)(int)oTraitsTable.FindValue(GobConstants.m_cCLMN_SPECIALTRAITID, oNewTrait.SpecialTraitID, GobConstants.m_cCLMN_ENUMERATIONID, true));
+					oNewTrait.SpecialTraitEnum = (enumEntProperties)(int)nEnumerationID;
 
 					// We only need to add the best one for the resulting level - Identify if this one is better
 					bHasTrait = false;

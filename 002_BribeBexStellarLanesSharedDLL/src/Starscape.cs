@@ -256,7 +256,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 		{
 			double nScreenMidX = this.m_oGameEngine.ScreenWidth / 2.0;
 			double nScreenMidY = this.m_oGameEngine.ScreenHeight / 2.0;
-			Vector2 vDigress = Vector2.Empty;
+			Vector2 vLayerShift = Vector2.Empty;
 			Vector2 vStar = Vector2.Empty;
 
 			for(int a=0; a < m_oStars.Length; a++)
@@ -270,10 +270,10 @@ namespace BribeBex.StellarLanes.SharedDLL
 					vStar = (Vector2)m_oStars[a][b];
 					// Layer speed factor 0.55 - 0.15a gives 0.55, 0.40, 0.25 and 0.10, so deeper
 					// layers move less for parallax.
-					vDigress = new Vector2(vDeltaMotion.X * ((.55f - (.15f * a))) * (float)nCurrentZoom,
+					vLayerShift = new Vector2(vDeltaMotion.X * ((.55f - (.15f * a))) * (float)nCurrentZoom,
 						vDeltaMotion.Y * ((.55f - (.15f * a))) * (float)nCurrentZoom);
 					//Translation
-					m_oStars[a][b] = new Vector2(vStar.X - vDigress.X, vStar.Y - vDigress.Y);
+					m_oStars[a][b] = new Vector2(vStar.X - vLayerShift.X, vStar.Y - vLayerShift.Y);
 					//check bounds to see if it needs to be repositioned
 
 					vStar = (Vector2)m_oStars[a][b];

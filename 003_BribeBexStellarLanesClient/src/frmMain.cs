@@ -20,7 +20,7 @@ namespace BribeBex.StellarLanes.Client
 		private bool					m_bIHaveJoined = false;
 		private bool					m_bHostHasJoined = false;
 		private DSSortedList			m_oPlayerSocketIDToSessionGUIDLookup = new DSSortedList();
-		private double					m_nTimeSinceLastSwag = 0d;
+		private double					m_nTimeSinceLastFullUpdate = 0d;
 		private DSGameEngine            m_oGameEngine = null;
 		private FileDownloader			m_oFileDownloader = null;
 		private enumStates				m_nGameState = enumStates.LoadingApp;
@@ -96,17 +96,17 @@ namespace BribeBex.StellarLanes.Client
         {
 			try
 			{
-				using (frmMain oftFrmMain = new frmMain())
+				using (frmMain oFrmMain = new frmMain())
 				{
-					oftFrmMain.DSGameEngine = new DSGameEngine(oftFrmMain, "", true);
-                    oftFrmMain.DSGameEngine.OneTimeSceneInitialization +=
-                        new EventHandler(oftFrmMain.OneTimeSceneInitialization);
-                    oftFrmMain.DSGameEngine.SetDeviceSettings +=
-                        new EventHandler(oftFrmMain.SetDeviceSettings);
-                    oftFrmMain.DSGameEngine.SetRenderStates +=
-                        new EventHandler(oftFrmMain.SetRenderStates);
+					oFrmMain.DSGameEngine = new DSGameEngine(oFrmMain, "", true);
+                    oFrmMain.DSGameEngine.OneTimeSceneInitialization +=
+                        new EventHandler(oFrmMain.OneTimeSceneInitialization);
+                    oFrmMain.DSGameEngine.SetDeviceSettings +=
+                        new EventHandler(oFrmMain.SetDeviceSettings);
+                    oFrmMain.DSGameEngine.SetRenderStates +=
+                        new EventHandler(oFrmMain.SetRenderStates);
 					
-					oftFrmMain.DSGameEngine.Run();
+					oFrmMain.DSGameEngine.Run();
 				}
             }
             catch (Exception eErr)
@@ -517,10 +517,10 @@ namespace BribeBex.StellarLanes.Client
 				m_oSession.Advance(nElapsedTime);
 
 				// Every second our ship goes out in full, between the session's lite updates.
-				m_nTimeSinceLastSwag += nElapsedTime;
-				if (m_nTimeSinceLastSwag > 1d && Globals.Inst().OurShip != null)
+				m_nTimeSinceLastFullUpdate += nElapsedTime;
+				if (m_nTimeSinceLastFullUpdate > 1d && Globals.Inst().OurShip != null)
 				{
-					m_nTimeSinceLastSwag = 0d;
+					m_nTimeSinceLastFullUpdate = 0d;
 					NetMsg.Send_EntityUpdate(this.m_oGameEngine.DirectPlay,
 						this.m_oGameEngine.DirectPlay.PlayerWhoIsHost, m_oSession, Globals.Inst().OurShip);
 				}
