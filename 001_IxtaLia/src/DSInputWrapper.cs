@@ -1347,7 +1347,7 @@ using Microsoft.DirectX.DirectInput;
         // KEYBOARD KEY DOWN (OBJECT BASED DELEGATE CALLBACK)
 		public virtual void WinEventKeyboardKeyDown(object sender, EventArgs e)
 		{       
-            System.Windows.Forms.KeyEventArgs ke = (System.Windows.Forms.KeyEventArgs)(object)e;
+            System.Windows.Forms.KeyEventArgs ke = (System.Windows.Forms.KeyEventArgs)e;
 
             if (null != m_odDelegate_KeyboardKeyDown)
             {
@@ -1362,7 +1362,7 @@ using Microsoft.DirectX.DirectInput;
         // KEYBOARD KEY UP (OBJECT BASED DELEGATE CALLBACK)
 		public virtual void WinEventKeyboardKeyUp(object sender, EventArgs e)
 		{       
-            System.Windows.Forms.KeyEventArgs ke = (System.Windows.Forms.KeyEventArgs)(object)e;
+            System.Windows.Forms.KeyEventArgs ke = (System.Windows.Forms.KeyEventArgs)e;
             
 			if (null != m_odDelegate_KeyboardKeyUp)
             {

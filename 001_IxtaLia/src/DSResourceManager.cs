@@ -493,7 +493,7 @@ namespace IxtaLia
 						else
 						{
 							oCurrent.oStream.Seek( 0, SeekOrigin.Begin );
-							oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oCurrent.oStream);
+							oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, oCurrent.oStream);
 						}
 					}
 					else
@@ -511,7 +511,7 @@ namespace IxtaLia
 							// after all this reading and could potentially
 							// fail if we don't seek back
 							oCurrent.oStream.Seek( 0, SeekOrigin.Begin );
-							oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oCurrent.oStream, (int)oCurrent.UnModifiedSize.X, (int)oCurrent.UnModifiedSize.Y, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, oCurrent.oAlphaColor.ToArgb() );
+							oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, oCurrent.oStream, (int)oCurrent.UnModifiedSize.X, (int)oCurrent.UnModifiedSize.Y, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, oCurrent.oAlphaColor.ToArgb() );
 						}
 					}
 				}
@@ -522,11 +522,11 @@ namespace IxtaLia
 					oTempStream = oAssembly.GetManifestResourceStream(oCurrent.sFileName);
 					if( oCurrent.oAlphaColor == Color.Transparent )
 					{
-						oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oTempStream);
+						oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, oTempStream);
 					}
 					else
 					{
-						oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, (Stream)oTempStream, (int)oTempStream.Length, (int)oCurrent.UnModifiedSize.X, (int)oCurrent.UnModifiedSize.Y, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, oCurrent.oAlphaColor.ToArgb() );
+						oCurrent.oTexture = TextureLoader.FromStream(this.m_oDirect3DDevice, oTempStream, (int)oTempStream.Length, (int)oCurrent.UnModifiedSize.X, (int)oCurrent.UnModifiedSize.Y, 1, Usage.None, Format.Unknown, Pool.Managed, Filter.None, Filter.None, oCurrent.oAlphaColor.ToArgb() );
 					}
 				}
 				// Level 0 holds the full surface, and its size becomes the base for all picking
