@@ -331,20 +331,20 @@ namespace IxtaLia
 						
 					
 						// Store the version number (static 6 bit allocation)
-						if (((DSSerialize)oVariable).m_nVersion > Math.Pow(2,6))
+						if (((DSSerialize)oVariable).m_nVersion > Math.Pow(2,m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS))
 						{
 							throw new Exception(	"You are trying to save the version number " + ((DSSerialize)oVariable).m_nVersion.ToString() + 
 								", however only " + m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS.ToString() + 
 								" bits have been allocated for this field so " + 
-								Math.Pow(2,6).ToString() + " is the biggest number you can use.");
+								Math.Pow(2,m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS).ToString() + " is the biggest number you can use.");
 						}
 						else
 						{
 							DSBitArray.ConvertIntToBitArray(	oSerializedValues, 
 								nPos,
-								6, 
+								m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS, 
 								((DSSerialize)oVariable).m_nVersion );
-							nPos += 6;
+							nPos += m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS;
 						}
 					}
 					else
@@ -760,8 +760,8 @@ namespace IxtaLia
 
 						// Update the internal version for this serilation subset to the user-defined
 						// version that it was serialized at
-						nSubVersion = (int)DSBitArray.ConvertBitArrayToInt(oSerializedValues, nPos, 6);
-						nPos += 6;
+						nSubVersion = (int)DSBitArray.ConvertBitArrayToInt(oSerializedValues, nPos, m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS);
+						nPos += m_cHEADER_USERVER_SIZESTORAGE_NUMOFBITS;
 						
 					}
 				}

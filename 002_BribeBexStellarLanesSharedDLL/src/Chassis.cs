@@ -853,7 +853,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 			oCenter = GetCenterWorldPt();
 			oRotatedCenter = ParentEntity.GetRotatedWorldPt(oCenter);
 			
-			oFlingEntity.OwnerSocketID = -1;
+			oFlingEntity.OwnerSocketID = MiscConstants.m_cNOSOCKETIDASSIGNED;
 			oFlingEntity.CanPickUpItems = false;
 			oFlingEntity.Pos = oRotatedCenter;
 			oFlingEntity.Vel = this.ParentEntity.Vel;

@@ -1660,7 +1660,7 @@ namespace BribeBex.StellarLanes.SharedDLL
 				bValid = false;
 				// The old ship is given up (no owner socket), stops picking items up and fades out
 				// before a fresh starter ship replaces it. Both are sent to the host.
-				Globals.Inst().OurShip.OwnerSocketID = -1;
+				Globals.Inst().OurShip.OwnerSocketID = MiscConstants.m_cNOSOCKETIDASSIGNED;
 				Globals.Inst().OurShip.CanPickUpItems = false;
 				Globals.Inst().OurShip.StartFadeout(3);
 
