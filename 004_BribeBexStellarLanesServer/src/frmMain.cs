@@ -661,9 +661,6 @@ namespace BribeBex.StellarLanes.Server
 
             RemovePlayerFromSession(oPlayerToAdd);
 
-            if (m_oActiveSessions.ContainsKey(sGUID) == false && m_oInActiveSessions.ContainsKey(sGUID) == false)
-                return;
-
             //Track the player/session relationship
             m_oPlayerSocketIDToSessionGUIDLookup.Add(oPlayerToAdd.SocketID, sGUID);
 
