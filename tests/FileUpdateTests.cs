@@ -40,7 +40,9 @@ namespace StellarLanes.Tests
         [Fact]
         public void ServedFilesArriveIntactWithProgressRecoilPutsThemInPlaceAnUnservedOneFails()
         {
-            string sServed = Path.Combine(Path.GetTempPath(), "FileUpdateTests");
+            // the server shares files of its current folder only
+            string sServed = Path.Combine(Environment.CurrentDirectory, "FileUpdateTests");
+            string sOutside = Path.Combine(Path.GetTempPath(), "FileUpdateTests.bin");
             byte[] oaBig = new byte[200000];
             byte[] oaSmall = { 1, 2, 3 };
             DSGobFile oGob = new DSGobFile();
@@ -53,6 +55,7 @@ namespace StellarLanes.Tests
             Directory.CreateDirectory(sServed);
             File.WriteAllBytes(Path.Combine(sServed, "Big.bin"), oaBig);
             File.WriteAllBytes(Path.Combine(sServed, "Small.bin"), oaSmall);
+            File.WriteAllBytes(sOutside, oaSmall);
             oSettings.TableName = GobConstants.m_cTABLE_SETTINGS;
             oSettings.TableType = enumTableType.DataTable; // not a texture for the resource manager to load
             oSettings.AddColumn(GobConstants.m_cSETTING_FILESERVERIP);
@@ -71,6 +74,7 @@ namespace StellarLanes.Tests
                 oServer.StartFileServer(m_cFILESERVERPORT);
                 oServer.HostFile(Path.Combine(sServed, "Big.bin"), "Big.bin", "Big binary for Stellar Lanes.");
                 oServer.HostFile(Path.Combine(sServed, "Small.bin"), "Small.bin", "Small binary for Stellar Lanes.");
+                Assert.ThrowsAny<Exception>(() => oServer.HostFile(sOutside, "Outside.bin", ""));
 
                 // the server answers with its own paths; the client fetches by file name
                 HashSet<string> oProgress = new HashSet<string>();
@@ -96,9 +100,19 @@ namespace StellarLanes.Tests
                 oDone = Download(new FileDownloader(), new[] { Path.Combine(sServed, "Missing.bin") }, oProgress);
                 Assert.False(oDone.Successful);
                 Assert.Contains("Missing.bin", oDone.Error.Message);
+
+                // a download whose file can't be written (a full disk) fails
+                sFile = Environment.CurrentDirectory + "/Small.bin.dwnlded";
+                File.Delete(sFile);
+                System.Diagnostics.Process.Start("ln", "-s /dev/full " + sFile).WaitForExit();
+                oDone = Download(new FileDownloader(), new[] { Path.Combine(sServed, "Small.bin") }, oProgress);
+                Assert.False(oDone.Successful);
+                Assert.Contains("Disk full", oDone.Error.Message);
             }
             finally
             {
+                File.Delete(Environment.CurrentDirectory + "/Small.bin.dwnlded");
+                File.Delete(sOutside);
                 DSResourceManager.GetGlobalInstance().RemoveGob(oGob.FileName);
                 AppDomain.Unload(oServerDomain);
             }

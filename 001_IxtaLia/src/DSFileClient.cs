@@ -192,11 +192,19 @@ namespace IxtaLia
 							oFileChunk = this.m_oFileServer.GetFileChunk(oFileTransfer.UniqueFileTransferID, 
 								oFileTransfer.UniqueFileName, 
 								oFileTransfer.CurrentPosition);
+							//A chunk that can't be written (a full disk) fails this transfer too
+							oFileTransfer.WriteFileChunk(oFileChunk);
 						}
 						catch(Exception oException)
 						{
 							bFileTransferError = true;
-							oFileTransfer.FileTransferComplete();
+							try
+							{
+								//The close throws again if the failed chunk is still waiting to be written
+								oFileTransfer.FileTransferComplete();
+							}
+							catch
+							{}
 							this.RaiseFileTransferFailedEvent(oFileTransfer.UniqueFileTransferID,
 															  oFileTransfer.UniqueFileName,
 															  oFileTransfer.Progress,
@@ -210,7 +218,6 @@ namespace IxtaLia
 
 						if(!bFileTransferError)
 						{
-							oFileTransfer.WriteFileChunk(oFileChunk);
 							nProgress = oFileTransfer.Progress;
 							//Is it Complete
 							if(nProgress >= 1)

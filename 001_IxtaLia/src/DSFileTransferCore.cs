@@ -108,7 +108,8 @@ namespace IxtaLia
 		/// method is called.
 		/// This function can also be called by remote clients, in case you need to share files while the server is running.
 		/// </summary>
-		/// <param name="sPathToFile">The full path to the file being shared.</param>
+		/// <param name="sPathToFile">The full path to the file being shared. It must lie inside the current folder,
+		/// the folder this server shares.</param>
 		/// <param name="sUniqueFileName">This is the alias name other computers will see.
 		/// It's suggested that this be a GUID value
 		/// </param>
@@ -116,6 +117,12 @@ namespace IxtaLia
 		public void HostFile(string sPathToFile,string sUniqueFileName,string sFileDescription) 
 		{
 			DSSharedFile oSharedFile = null;
+			string sFolder = Path.GetFullPath(Environment.CurrentDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
+			//Only files inside the shared folder are served (backslashes count as separators, as they do for MONO_IOMAP)
+			if (!Path.GetFullPath(sPathToFile.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(sFolder, StringComparison.Ordinal)) {
+				throw new Exception("The file <" + sPathToFile + "> is not inside the shared folder <" + sFolder + ">.");
+			}
 
 			//Create a Shared File instance
 			oSharedFile = new DSSharedFile();
@@ -499,6 +506,8 @@ namespace IxtaLia
 		public void WriteFileChunk(byte[] oaBytes)
 		{
 			this.m_oFileStream.Write(oaBytes,0,oaBytes.Length);
+			//A chunk that can't be written (a full disk) fails here, not at the close
+			this.m_oFileStream.Flush();
 			m_nCurrentPosition += oaBytes.Length;
 		}
 		

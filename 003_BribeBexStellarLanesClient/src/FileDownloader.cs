@@ -120,6 +120,7 @@ namespace BribeBex.StellarLanes.Client
             }
         }
         private bool m_bDownloading = false;
+        private string m_sTransferError = null;
         private double m_nCurrentFileProgress = 0;
 
         private DSFileClient m_oFileClient;
@@ -141,6 +142,7 @@ namespace BribeBex.StellarLanes.Client
             m_oFileClient = new IxtaLia.DSFileClient();
             m_oFileClient.FileTransferUpdate += new EventHandler( TransferUpdate );
             m_oFileClient.FileTransferCompleted += new EventHandler( TransferCompleted );
+            m_oFileClient.FileTransferFailed += new EventHandler( TransferFailed );
 
               m_oDownloadLoop = new Thread( new ThreadStart( FileDownloadLoop ) );
             m_oDownloadLoop.IsBackground = true;
@@ -178,6 +180,8 @@ namespace BribeBex.StellarLanes.Client
 
                         RaiseFileTransferProgressEvent( m_saFilesNeedingDownloading[ i ], i + 1, m_saFilesNeedingDownloading.Length, m_nCurrentFileProgress, nTotalProgress );
                     }
+                    if ( m_sTransferError != null )
+                        throw new Exception( m_sTransferError );
                 }
 
                 // Done with the file server: ends the client's transfer loop, which otherwise polls on
@@ -238,6 +242,12 @@ namespace BribeBex.StellarLanes.Client
         {
             DSFileTransferEventArgs oFiles = (DSFileTransferEventArgs)e;
             m_nCurrentFileProgress = 1;
+            m_bDownloading = false;
+        }
+
+        private void TransferFailed( object sender, EventArgs e )
+        {
+            m_sTransferError = ( (DSFileTransferErrorEventArgs)e ).Error;
             m_bDownloading = false;
         }
     }
