@@ -189,6 +189,115 @@ namespace StellarLanes.Tests
             }
         }
 
+        [Fact]
+        public void ABroadcastLostOnTheWayToOneJoinerIsResentAndSameNumberedMessagesOfTwoPeersBothArrive()
+        {
+            List<DSNetworkPacket> oReceived = new List<DSNetworkPacket>();
+            DSNetworkBuffered oHost = StartHost(new List<string>(), oReceived);
+            DSNetworkBuffered oRelayed = new DSNetworkBuffered();
+            DSNetworkBuffered oDirect = new DSNetworkBuffered();
+            List<DSNetworkPacket> oToRelayed = new List<DSNetworkPacket>();
+            List<DSNetworkPacket> oToDirect = new List<DSNetworkPacket>();
+            Socket oRelay = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            bool bDropped = false;
+
+            // Between the relayed joiner and the host: drops the first packet of type 44 on its way to the joiner.
+            oRelay.Bind(new IPEndPoint(IPAddress.Loopback, m_cRELAYPORT));
+            Thread oRelayThread = new Thread(() =>
+            {
+                EndPoint oHostEndPoint = new IPEndPoint(IPAddress.Loopback, m_cHOSTPORT);
+                EndPoint oJoinerEndPoint = null;
+                byte[] oaBuffer = new byte[65500];
+                while (true)
+                {
+                    EndPoint oFrom = new IPEndPoint(IPAddress.Any, 0);
+                    DSNetworkPacket oPacket = new DSNetworkPacket();
+                    int nLength;
+                    try
+                    {
+                        nLength = oRelay.ReceiveFrom(oaBuffer, ref oFrom);
+                    }
+                    catch (Exception)
+                    {
+                        return; // closed at the end of the test
+                    }
+                    oPacket.ParsePacket(oaBuffer);
+                    if (!oFrom.Equals(oHostEndPoint))
+                    {
+                        oJoinerEndPoint = oFrom;
+                        oRelay.SendTo(oaBuffer, nLength, SocketFlags.None, oHostEndPoint);
+                    }
+                    else if (!oPacket.SystemMessage && oPacket.MsgType == 44L && !bDropped)
+                    {
+                        bDropped = true;
+                    }
+                    else
+                    {
+                        oRelay.SendTo(oaBuffer, nLength, SocketFlags.None, oJoinerEndPoint);
+                    }
+                }
+            });
+            oRelayThread.IsBackground = true;
+            oRelayThread.Start();
+
+            try
+            {
+                oRelayed.Initialize(m_oAppGuid, ProtocolType.Udp);
+                oRelayed.RegisterDelegate_DataReceived((oSender, oPacket) => oToRelayed.Add(oPacket));
+                oRelayed.JoinGame("Relayed", "127.0.0.1", m_cRELAYPORT);
+                oDirect.Initialize(m_oAppGuid, ProtocolType.Udp);
+                oDirect.RegisterDelegate_DataReceived((oSender, oPacket) => oToDirect.Add(oPacket));
+                oDirect.JoinGame("Direct", "127.0.0.1", m_cHOSTPORT);
+                WaitFor(() => oHost.Players.Count == 3 && oRelayed.Players.Count == 3 && oDirect.Players.Count == 3, oHost, oRelayed, oDirect);
+
+                // The direct joiner ACKs the host's broadcast; the relayed joiner's copy is lost.
+                DSNetworkPacket oBroadcast = new DSNetworkPacket(44L, "all");
+                oBroadcast.GuarenteedDelivery = true;
+                oHost.SendMsg(oBroadcast);
+                WaitFor(() => oToRelayed.Exists(o => o.MsgType == 44L), oHost, oRelayed, oDirect);
+                Assert.True(bDropped);
+                Assert.Single(oToRelayed, o => o.MsgType == 44L);
+                Assert.Single(oToDirect, o => o.MsgType == 44L);
+
+                // The host and the direct joiner number their messages each from one; other messages
+                // bring them to the same number, then each sends one to all.
+                DSNetworkPacket oFromHost, oFromPeer;
+                do
+                {
+                    long nHostID = 0, nPeerID = 0;
+                    while (nHostID == 0 || nHostID != nPeerID)
+                    {
+                        DSNetworkPacket oOther = new DSNetworkPacket(46L);
+                        if (nHostID <= nPeerID)
+                        {
+                            oHost.SendMsg(oOther);
+                            nHostID = oOther.MessageID;
+                        }
+                        else
+                        {
+                            oDirect.SendMsg(oDirect.PlayerWhoIsHost, oOther);
+                            nPeerID = oOther.MessageID;
+                        }
+                    }
+                    oFromHost = new DSNetworkPacket(45L, "host");
+                    oFromPeer = new DSNetworkPacket(45L, "peer");
+                    oHost.SendMsg(oFromHost);
+                    oDirect.SendMsg(oFromPeer);
+                } while (oFromHost.MessageID != oFromPeer.MessageID);
+                Func<string, bool> bArrived = sFrom => oToRelayed.Exists(o => o.MsgType == 45L && o.MessageID == oFromHost.MessageID && (string)o.GetParamater(0) == sFrom);
+                WaitFor(() => bArrived("host") && bArrived("peer"), oHost, oRelayed, oDirect);
+                Assert.True(bArrived("host") && bArrived("peer"));
+
+                oRelayed.QuitGame();
+                oDirect.QuitGame();
+            }
+            finally
+            {
+                oHost.QuitGame();
+                oRelay.Close();
+            }
+        }
+
         private static readonly Guid m_oAppGuid = Guid.NewGuid();
 
         /// <summary>

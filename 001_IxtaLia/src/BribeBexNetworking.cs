@@ -231,8 +231,15 @@ namespace IxtaLia {
 		private DSNetworkPacket m_oPacketSent; //The packet we sent
 		private double	m_nTimeLastSent;
 		private double	m_nTimeFirstACKSent;
+		private System.Collections.ArrayList m_oSocketIDsToACK = new System.Collections.ArrayList(); //The players a host's broadcast still waits on
 		
 		#region Properties...
+		public System.Collections.ArrayList SocketIDsToACK {
+			get {
+				return m_oSocketIDsToACK;
+			}
+		} //End SocketIDsToACK
+
 		public DSNetworkPacket Packet {
 			get {
 				return m_oPacketSent;

@@ -7,29 +7,31 @@ namespace IxtaLia
 {
     class DSNetworkPacketHistorys
     {
-        private SortedList<long, SortedList<long, DSNetworkPacketHistory>> m_oMessageHistorys;
+        // One history for each sender and message type, as each peer numbers its own messages
+        private SortedList<Tuple<long, long>, SortedList<long, DSNetworkPacketHistory>> m_oMessageHistorys;
 
         private DateTime m_dtLastCleanOut = DateTime.MinValue;
 
         public DSNetworkPacketHistorys()
         {
-            m_oMessageHistorys = new SortedList<long, SortedList<long, DSNetworkPacketHistory>>();
+            m_oMessageHistorys = new SortedList<Tuple<long, long>, SortedList<long, DSNetworkPacketHistory>>();
         }
 
-        public bool IsMessageADupe(long nMessageType, long nMessageID)
+        public bool IsMessageADupe(long nSenderSocketID, long nMessageType, long nMessageID)
         {
+            Tuple<long, long> oKey = Tuple.Create(nSenderSocketID, nMessageType);
             SortedList<long, DSNetworkPacketHistory> oMessageHistory = null;
             DSNetworkPacketHistory oMessage = null;
             bool bIsDupe = false;
 
             lock (m_oMessageHistorys)
             {
-                if (m_oMessageHistorys.ContainsKey(nMessageType))
-                    oMessageHistory = m_oMessageHistorys[nMessageType];
+                if (m_oMessageHistorys.ContainsKey(oKey))
+                    oMessageHistory = m_oMessageHistorys[oKey];
                 else
                 {
                     oMessageHistory = new SortedList<long, DSNetworkPacketHistory>();
-                    m_oMessageHistorys.Add(nMessageType, oMessageHistory);
+                    m_oMessageHistorys.Add(oKey, oMessageHistory);
                 }
             }
 

@@ -489,7 +489,7 @@ namespace IxtaLia
 						}
 
 						m_oDebug.WriteToDebug(1L, "Check for dupe message: " + oPacket.MsgType.ToString() + ", " + oPacket.MessageID.ToString());
-						if (m_bIAmTheHost || oPacket.MessageID == 0L || !m_oUDPMessageHistory.IsMessageADupe(oPacket.MsgType, oPacket.MessageID))
+						if (m_bIAmTheHost || oPacket.MessageID == 0L || !m_oUDPMessageHistory.IsMessageADupe(nSenderSocketID, oPacket.MsgType, oPacket.MessageID))
 						{
 							m_oDebug.WriteToDebug(2L, "Msg is not a dupe");
 							UDPInternalDataReceived(nSenderSocketID, oPacket, oRemoteEndPoint);
@@ -667,6 +667,7 @@ namespace IxtaLia
 			DSNetworkPacket oACKPacket = null;
 			DSSortedList oACKedList = null;
 			DSNetworkGuarenteedPacketACKsSent oACKSent = null;
+			DSNetworkGuarenteedPacket oUnACKedPacket = null;
 			DSSortedList oPlayersCopy = null;
 			int nDebugStep = 0;
 
@@ -734,7 +735,13 @@ namespace IxtaLia
 										if (m_oUDPUnACKedGuarenteedPackets.ContainsKey((long)oPacket.GetParamater(0L)))
 										{
 											m_oDebug.WriteToDebug(2L, "Received ACK for " + oPacket.GetParamater(0L));
-											m_oUDPUnACKedGuarenteedPackets.Remove((long)oPacket.GetParamater(0L));
+											// A host's broadcast stays until every player it went to has ACKed it
+											oUnACKedPacket = (DSNetworkGuarenteedPacket)m_oUDPUnACKedGuarenteedPackets.GetByKey((long)oPacket.GetParamater(0L));
+											oUnACKedPacket.SocketIDsToACK.Remove(nSenderSocketID);
+											if (oUnACKedPacket.SocketIDsToACK.Count == 0)
+											{
+												m_oUDPUnACKedGuarenteedPackets.Remove((long)oPacket.GetParamater(0L));
+											}
 										}
 										else
 										{
@@ -1263,6 +1270,7 @@ namespace IxtaLia
 		private void RemovePlayer(long nSocketID)
 		{
 			DSNetworkPlayer oPlayer = null;
+			DSNetworkGuarenteedPacket oUnACKedPacket = null;
 			DSSortedList oPlayersCopy = null;
 			bool bRemoveEveryone = false;
 
@@ -1270,6 +1278,22 @@ namespace IxtaLia
 			{
 				oPlayer = (DSNetworkPlayer)m_oPlayerList.GetByKey(nSocketID);
 				m_oPlayerList.Remove(nSocketID);
+			}
+			// A broadcast waits no longer on a player who has left
+			lock (m_oUDPUnACKedGuarenteedPackets)
+			{
+				for (int nIndex = 0; nIndex < m_oUDPUnACKedGuarenteedPackets.Count; nIndex++)
+				{
+					oUnACKedPacket = (DSNetworkGuarenteedPacket)m_oUDPUnACKedGuarenteedPackets.GetByIndex(nIndex);
+					if (oUnACKedPacket.SocketIDsToACK.Contains(nSocketID))
+					{
+						oUnACKedPacket.SocketIDsToACK.Remove(nSocketID);
+						if (oUnACKedPacket.SocketIDsToACK.Count == 0)
+						{
+							m_oUDPUnACKedGuarenteedPackets.RemoveAt(nIndex--);
+						}
+					}
+				}
 			}
 
 			if (oPlayer != null)
@@ -1398,6 +1422,20 @@ namespace IxtaLia
 							oGuarenteedPacket = new DSNetworkGuarenteedPacket();
 							oGuarenteedPacket.Packet = oPacket;
 							oGuarenteedPacket.TimeLastSent = DSMisc.GetQueryPerformanceCounter();
+							if (m_bIAmTheHost && oTargetPlayer == null)
+							{
+								lock (m_oPlayerList)
+								{
+									for (int nIndex = 0; nIndex < m_oPlayerList.Count; nIndex++)
+									{
+										oPlayer = (DSNetworkPlayer)m_oPlayerList.GetByIndex(nIndex);
+										if (!oPlayer.IsMe && oPlayer.UDPEndPoint != null)
+										{
+											oGuarenteedPacket.SocketIDsToACK.Add(oPlayer.SocketID);
+										}
+									}
+								}
+							}
 							// The ACK thread resends and the receiving thread removes from this list under its lock
 							lock (m_oUDPUnACKedGuarenteedPackets)
 							{
