@@ -115,8 +115,10 @@ namespace StellarLanes.Tests
 
             Start(46493);
             sGUID = StartSession();
-            Join(sGUID, null);
+            // The wingman joins first, so the pilot sees it join from the lobby.
             NetMsg.Send_JoinSession(m_oWingman, m_oWingman.PlayerWhoIsHost, m_oWingman.Me, sGUID);
+            WaitFor(() => LobbyList("lstUsers").Exists(o => o.ItemText == "Wingman (In Game)"));
+            Join(sGUID, null);
             WaitFor(() => Got(15) != null);
 
             // The pilot's ship (sent once a second) and a key the pilot presses reach the wingman.
@@ -135,6 +137,13 @@ namespace StellarLanes.Tests
             NetMsg.Send_EntityUpdate(m_oWingman, m_oWingman.PlayerWhoIsHost, oServerSession, oWingmanShip);
             WaitFor(() => ClientSession().GetEntity(oWingmanShip.PKey) != null);
             Assert.Equal(m_oWingman.Me.SocketID, ClientSession().GetEntity(oWingmanShip.PKey).OwnerSocketID);
+
+            // The wingman leaves the game (its quit, as QuitGame sends it): the pilot's session lets it go.
+            DSNetworkPacket oQuit = new DSNetworkPacket(7L, m_oWingman.Me.SocketID);
+            oQuit.SystemMessage = true;
+            m_oWingman.SendMsg(oQuit);
+            WaitFor(() => ClientAlerts().Contains("Player Wingman has left the game."));
+            Assert.Contains("Player Wingman has left the game.", ClientAlerts());
         }
 
         [Fact]
@@ -293,6 +302,13 @@ namespace StellarLanes.Tests
         private Session ClientSession()
         {
             return (Session)ClientField("m_oSession");
+        }
+
+        private List<string> ClientAlerts()
+        {
+            object oAlerts = typeof(AlertManager).GetField("m_oAlerts", m_cMEMBERS).GetValue(typeof(Session).GetField("m_oAlertManager", m_cMEMBERS).GetValue(ClientSession()));
+
+            return ((System.Collections.ArrayList)oAlerts).Cast<Alert>().Select(o => o.Message).ToList();
         }
 
         private object ClientField(string sName)

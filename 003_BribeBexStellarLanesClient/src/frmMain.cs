@@ -1882,6 +1882,7 @@ namespace BribeBex.StellarLanes.Client
 					string				sSessionGUID = "";
 	
 					NetMsg.Rcv_JoinSession(oPacket, out sSessionGUID, out nSocketID);
+					m_oPlayerSocketIDToSessionGUIDLookup[(long)nSocketID] = sSessionGUID;
 					UpdateChatLobbyUser(nSocketID, sSessionGUID);
 				}
 				else if (oPacket.MsgType == 8)
@@ -1890,6 +1891,7 @@ namespace BribeBex.StellarLanes.Client
 					string				sSessionGUID = "";
 	
 					NetMsg.Rcv_QuitSession(oPacket, out sSessionGUID, out nSocketID);
+					m_oPlayerSocketIDToSessionGUIDLookup.Remove((long)nSocketID);
 					UpdateChatLobbyUser(nSocketID, "");
 				}
 				else if (oPacket.MsgType == 24)
@@ -2290,7 +2292,8 @@ namespace BribeBex.StellarLanes.Client
 		{
 			this.m_oGameEngine.WriteToDebug(1, "Player " + oLeavingPlayer.Name + " quit.");
 
-			if (m_oPlayerSocketIDToSessionGUIDLookup.ContainsKey(oLeavingPlayer.SocketID))
+			// Only a player in our own session has anything in it to remove
+			if (m_oSession != null && (string)m_oPlayerSocketIDToSessionGUIDLookup.GetByKey(oLeavingPlayer.SocketID) == m_oSession.GUID)
 			{
 				m_oSession.RemovePlayer(oLeavingPlayer);
 			}
