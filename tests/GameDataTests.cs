@@ -174,6 +174,21 @@ namespace StellarLanes.Tests
             });
         }
 
+        [Fact]
+        public void AModuleWithFixedDamageReductionTakesTheRestOfAHit()
+        {
+            EachStarterShip((oSession, oShip) =>
+            {
+                Module oModule = (Module)oShip.Chasses.Values.Cast<Chassis>().First(o => o.Modules.Count > 0).Modules.GetByIndex(0);
+
+                oModule.FixedDamageRedux = 1;
+                oModule.PercentDamageRedux = 0;
+                oModule.StructurePoints = 20;
+                oModule.DealDamage(10, null);
+                Assert.Equal(11, oModule.StructurePoints);
+            });
+        }
+
         /// <summary>
         /// Checks starter ships from a server session on the shipped gob (it spawns its zones with
         /// Shagots and Vux built on generic modules 0 and 1) until both kinds have been checked:

@@ -305,7 +305,7 @@ namespace BribeBex.StellarLanes.SharedDLL
             double nDamage = 0;
 
             nFixedDmg = this.GetPropertyTotal(enumEntProperties.Structure_FixedDamageRedux, false);
-            nFixedDmgPierce = this.GetPropertyTotal(enumEntProperties.Structure_FixedDamageRedux, false);            
+            nFixedDmgPierce = this.GetPropertyTotal(enumEntProperties.Structure_PercentDamageRedux, false);
             // Fixed reduction is applied before structure is touched.
             nDamage = this.ReduceDamage(nAmount, nFixedDmg, nFixedDmgPierce);
 
