@@ -24,11 +24,13 @@ namespace IxtaLia
 				if(m_oForms == null)
 					throw new Exception("GameEngineInput does not have a 'Forms' instance to process for.");
 
-				// Unlike the base replay, events are removed here without taking the lock that
-				// AddEvent uses, and device errors stored by Error are not checked.
+				// Events are removed under the lock that AddEvent uses, as in the base replay. Device
+				// errors stored by Error are not checked.
 				while(Events.Count > 0) {
-					oCurEvent=Events[0] as BufferedInputEvent;
-					Events.RemoveAt(0);
+					lock(Events) {
+						oCurEvent=Events[0] as BufferedInputEvent;
+						Events.RemoveAt(0);
+					}
 
 					if(oCurEvent.nEvent == BufferedInputEventTypes.enumMouseWheelMove) {
 						// A false return from the forms layer means unhandled; only then does the

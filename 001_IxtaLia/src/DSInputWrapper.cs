@@ -886,10 +886,19 @@ using Microsoft.DirectX.DirectInput;
                     if (false == bRetVal)
                     {
 						// A reading with too many keys down is taken to mean the device is out of
-						// step. Reacquiring and reading once more is meant to give a usable state.
-						m_oKeyboardDevice.Acquire();
-                        oKeyboardState = m_oKeyboardDevice.GetCurrentKeyboardState();
-                        oState = CopyKeyboardState(oKeyboardState);
+						// step. Reacquiring and reading once more is meant to give a usable state;
+						// if that fails (focus lost), the read fails as the first one would.
+                        try
+                        {
+                            m_oKeyboardDevice.Acquire();
+                            oKeyboardState = m_oKeyboardDevice.GetCurrentKeyboardState();
+                            oState = CopyKeyboardState(oKeyboardState);
+                        } // End try
+                        catch
+                        {
+                            oState = null;
+                            return false;
+                        } // End catch
 					
                         // Empericial test
 					    bRetVal = PerformEmpericalKeyboardTest(oState);
