@@ -22,6 +22,7 @@ namespace StellarLanes.Tests
             oInner.Set(1, -12345678901L);
             oInner.Set(2, 0);
             oInner.Set(3, true);
+            oInner.Set(4, "Ω, then more");
             ArrayList oList = new ArrayList();
             oList.Add(-6.75);
             oList.Add(1.5f);
@@ -45,10 +46,52 @@ namespace StellarLanes.Tests
                 Assert.Equal(-12345678901L, oReadInner.GetLong(1));
                 Assert.Equal(0, oReadInner.GetInt(2));
                 Assert.True(oReadInner.GetBool(3));
+                Assert.Equal("Ω, then more", oReadInner.GetString(4));
                 Assert.Equal(new object[] { -6.75, 1.5f, "" }, oRead.GetList(2).ToArray());
                 Assert.Null(oRead.Get(3));
                 Assert.Equal("after a gap", oRead.GetString(4));
             }
+        }
+
+        [Fact]
+        public void SortedListsKeepKeysWithoutValuesAndGobTablesTheirBorderStretch()
+        {
+            DSSortedList oList = new DSSortedList();
+            DSSortedList oListCopy = new DSSortedList();
+            DSGobTable oTable = new DSGobTable();
+            DSGobTable oTableCopy = new DSGobTable();
+
+            oList.Add("key only");
+            oList.Add("valued", 5);
+            oListCopy.DeSerialize(oList.Serialize());
+            Assert.Equal(new object[] { "key only", "valued" }, new ArrayList(oListCopy.Keys).ToArray());
+            Assert.Equal(new object[] { null, 5 }, new ArrayList(oListCopy.Values).ToArray());
+
+            oTable.TableType = enumTableType.Border;
+            oTable.BorderFillStretch = true;
+            oTableCopy.DeSerialize(oTable.Serialize());
+            Assert.True(oTableCopy.BorderFillStretch);
+        }
+
+        [Fact]
+        public void CompiledScriptsRunByKeyAndClassOnAnInstanceAndWithoutAKey()
+        {
+            // Add counts in the domain's data, so each compiled copy adds to the same total.
+            const string sCode = "namespace Scripts { public class Counter { private int m_nUnused; " +
+                "public static void Add(int n) { System.AppDomain.CurrentDomain.SetData(\"DSCompilerTotal\", (int)(System.AppDomain.CurrentDomain.GetData(\"DSCompilerTotal\") ?? 0) + n); } " +
+                "public void AddTwice(int n) { Add(2 * n); } } }";
+            DSCompiler oCompiler = new DSCompiler(DSCompiler.Languages.CSharp);
+            DSCompiler oKeyless = new DSCompiler(DSCompiler.Languages.CSharp);
+            System.CodeDom.Compiler.CompilerErrorCollection oErrors = null;
+
+            AppDomain.CurrentDomain.SetData("DSCompilerTotal", 0);
+            // the unused field is a warning, not an error
+            Assert.True(oCompiler.Compile("Script", sCode, ref oErrors));
+            Assert.True(oCompiler.Execute("Script", null, "Scripts.Counter", "Add", new object[] { 1 }));
+            Assert.True(oCompiler.ExecuteMethod("Script", oCompiler.GetClassInstance("Script", "Scripts.Counter"), "AddTwice", new object[] { 10 }));
+            Assert.True(oKeyless.Compile(sCode, ref oErrors));
+            Assert.True(oKeyless.ExecuteStaticMethod("Scripts.Counter", "Add", new object[] { 100 }));
+            Assert.Equal(121, AppDomain.CurrentDomain.GetData("DSCompilerTotal"));
         }
 
         [Fact]

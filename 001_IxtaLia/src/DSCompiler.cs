@@ -139,10 +139,16 @@ namespace IxtaLia
         public bool Compile(string sCode, ref CompilerErrorCollection oErrors)
         {
             bool bReturn = true;
+            string sKey = DSMisc.GetGUID("Code");
 
             try
             {
-                bReturn = Compile(DSMisc.GetGUID("Code"), sCode, ref oErrors);
+                bReturn = Compile(sKey, sCode, ref oErrors);
+                // The code has no key its caller knows, so the keyless Execute overloads run it
+                if (bReturn)
+                {
+                    m_oCurrentCode = (Script)this.m_oScripts.GetByKey(sKey);
+                }
             }
             catch (Exception ex)
             {
@@ -172,9 +178,8 @@ namespace IxtaLia
                 oNewCode.m_sKey = sKey;
                 oNewCode.m_sCode = sCode;
                 oNewCode.m_oCompiledCode = this.m_oCompiler.CompileAssemblyFromSource(this.m_oParam, sCode);
-                // Warnings count too, so code that compiles with only warnings is reported as
-                // failed and is not stored.
-                bReturn = (oNewCode.m_oCompiledCode.Errors.Count == 0);
+                // Warnings alone don't fail the compile.
+                bReturn = !oNewCode.m_oCompiledCode.Errors.HasErrors;
 
                 if (!bReturn)
                 {
@@ -235,9 +240,8 @@ namespace IxtaLia
             try
             {
                 m_oCurrentCode = (Script)this.m_oScripts.GetByKey(sCodeKey);
-                // Type.Name has no namespace while Assembly.GetType expects the full name, so this
-                // only resolves classes declared outside a namespace.
-                bReturn = Execute(oInstance, oInstance.GetType().Name, sFunctionCall, oaFunctionArguments);
+                // Assembly.GetType expects the full name, namespace included.
+                bReturn = Execute(oInstance, oInstance.GetType().FullName, sFunctionCall, oaFunctionArguments);
             }
             catch (Exception ex)
             {
@@ -253,7 +257,7 @@ namespace IxtaLia
 
             try
             {
-                bReturn = Execute(oInstance, oInstance.GetType().Name, sFunctionCall, oaFunctionArguments);
+                bReturn = Execute(oInstance, oInstance.GetType().FullName, sFunctionCall, oaFunctionArguments);
             }
             catch (Exception ex)
             {
@@ -270,7 +274,7 @@ namespace IxtaLia
             try
             {
                 m_oCurrentCode = (Script)this.m_oScripts.GetByKey(sCodeKey);
-                bReturn = Execute(oInstance, oInstance.GetType().Name, sFunctionCall, oaFunctionArguments);
+                bReturn = Execute(oInstance, sFunctionClass, sFunctionCall, oaFunctionArguments);
             }
             catch (Exception ex)
             {
@@ -288,8 +292,8 @@ namespace IxtaLia
 
             try
             {
-                // This uses whatever script a keyed call last selected. Before any such call
-                // m_oCompiledCode is null and this line throws.
+                // This uses whatever script a keyed call or the keyless Compile last selected.
+                // Before any such call m_oCompiledCode is null and this line throws.
                 oAssembly = m_oCurrentCode.m_oCompiledCode.CompiledAssembly;
                 oType = oAssembly.GetType(sFunctionClass);
 

@@ -371,7 +371,8 @@ namespace IxtaLia
 				(Convert.ToInt32(m_nBorderFill_Type)).ToString() + m_cSEP +
 				m_nAlphaColor.ToString() + m_cSEP +
 				m_nMaxSoundInstances.ToString() + m_cSEP +
-				m_nSecondsBetweenPlays.ToString() + m_cSEP;
+				m_nSecondsBetweenPlays.ToString() + m_cSEP +
+				m_bBorderFill_Stretch.ToString() + m_cSEP;
 
 
 			
@@ -430,6 +431,11 @@ namespace IxtaLia
 				m_nSecondsBetweenPlays = Convert.ToDouble(sa[26]);
 			else
 				m_nSecondsBetweenPlays = 0;
+
+			if (sa.Length > 28)
+				m_bBorderFill_Stretch = Convert.ToBoolean(sa[27]);
+			else
+				m_bBorderFill_Stretch = false;
 
 			return "";
 		}

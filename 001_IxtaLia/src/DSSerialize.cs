@@ -133,9 +133,7 @@ namespace IxtaLia
 			byte[] oaSerializedString = null;
 			string sPartialString = "";
 			ArrayList oStringValues = null;
-			int[] ianSerializedString = null;
 			int nByteArrayPos = 0;
-			char[] sSerializedString = null;
 			long nLenOfStringPieces = 0;
 			
 			// Gather the serialized bits and the string data that needs to follow it (concatenated)
@@ -146,7 +144,8 @@ namespace IxtaLia
 			{
 				if (oStringValues[i] != null)
 				{
-					nLenOfStringPieces += ((string)oStringValues[i]).Length;
+					// Strings follow the bits as UTF-8, so a character above code 127 takes more than one byte
+					nLenOfStringPieces += Encoding.UTF8.GetByteCount((string)oStringValues[i]);
 				}
 			}
 
@@ -160,15 +159,7 @@ namespace IxtaLia
 			for (int i = 0; i < oStringValues.Count; i++)
 			{
 				sPartialString = (string)oStringValues[i];
-				sSerializedString = sPartialString.ToCharArray();
-				ianSerializedString = new int[sPartialString.Length];
-				sSerializedString.CopyTo(ianSerializedString, 0);
-			
-				for (int c = 0; c < ianSerializedString.Length; c++)
-				{
-					oaSerializedString[nByteArrayPos+c] = (byte)ianSerializedString[c];
-				}			
-				nByteArrayPos += ianSerializedString.Length;
+				nByteArrayPos += Encoding.UTF8.GetBytes(sPartialString, 0, sPartialString.Length, oaSerializedString, nByteArrayPos);
 
 			}
 
@@ -681,21 +672,22 @@ namespace IxtaLia
 					string sSourceString = (string)oSourceData;
 			
 					sString = sSourceString.Substring(nPosStringsStartAt, (int)(oStr.m_nStrLen) );
+					nPosStringsStartAt += (int)(oStr.m_nStrLen);
 				}
 				else if (oSourceData.GetType() == typeof(byte[]))
 				{
 					char[] oCharArr = new char[oStr.m_nStrLen];
 					byte[] oByteArr = (byte[])oSourceData;
-					for(int i = 0; i < oStr.m_nStrLen; i++)
+					Decoder oDecoder = Encoding.UTF8.GetDecoder();
+					// The string is UTF-8 (m_nStrLen counts its characters): bytes are read until they are all in
+					for(int i = 0; i < oStr.m_nStrLen; nPosStringsStartAt++)
 					{
-						oCharArr[i] = (char)oByteArr[nPosStringsStartAt + i];
+						i += oDecoder.GetChars(oByteArr, nPosStringsStartAt, 1, oCharArr, i);
 					}
 
 					sString = new string(oCharArr);
 				}
 				
-
-				nPosStringsStartAt += (int)(oStr.m_nStrLen);
 
 				oObject = sString;
 			}

@@ -105,9 +105,9 @@ namespace IxtaLia
             {
                 foreach (System.Collections.DictionaryEntry oEntry in this)
                 {
-                        // Each entry writes three fields: value type name, key text, serialized
-                        // value. A null value throws at GetType.
-                        sResults = sResults + oEntry.Value.GetType().ToString() + m_cSEP +
+                        // Each entry writes three fields: value type name (empty for a null value),
+                        // key text, serialized value.
+                        sResults = sResults + (oEntry.Value == null ? "" : oEntry.Value.GetType().ToString()) + m_cSEP +
                         oEntry.Key.ToString() + m_cSEP +
                         DSMisc.Serialize(oEntry.Value) + m_cSEP;
                 }
